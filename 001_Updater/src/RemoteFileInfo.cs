@@ -323,7 +323,7 @@ namespace Updater
 			Directory.CreateDirectory(_LocalInfo.ExtractionDir);
 			FileStream fs = File.Create(_LocalInfo.ExtractionDir + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(_LocalInfo.Path));
 
-			BZip2.Decompress(inStream, fs);
+			BZip2.Decompress(inStream, fs, false);
 
 			inStream.Close();
 			fs.Close();
