@@ -1,0 +1,10 @@
+using Xunit;
+
+namespace Tests
+{
+	public class UpdaterTests
+	{
+		[Fact]
+		public void Placeholder() { Assert.True(new Updater.General() != null); }
+	}
+}
