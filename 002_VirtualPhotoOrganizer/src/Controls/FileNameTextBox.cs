@@ -45,7 +45,7 @@ namespace VirtualPhotoOrganizer.Controls
 					{
 						TtCharInfo.SetToolTip(this, TtString);
 					}
-					WinAPI.MessageBeep(WinAPIConstants.MB_OK);
+					WinAPI.MessageBeep(WinAPI.MB_OK);
 					break;
 				}
 			}

@@ -148,7 +148,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		private void PhotoExistsDialog_Load(object sender, System.EventArgs e)
 		{
 			// ControlBox is off, so only the three buttons can close the dialog.
-			WinAPI.MessageBeep(WinAPIConstants.MB_ICONEXCLAMATION);
+			WinAPI.MessageBeep(WinAPI.MB_ICONEXCLAMATION);
 		}
 	}
 }

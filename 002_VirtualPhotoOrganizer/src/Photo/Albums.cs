@@ -7,7 +7,7 @@ namespace VirtualPhotoOrganizer.Photo {
     /// Typed wrapper over CollectionBase so callers get Album without casting; duplicates and nulls
     /// are not rejected here.
     /// </summary>
-    public class Albums : CollectionBase {
+    internal class Albums : CollectionBase {
         public int Add(Album a) {
             return List.Add(a);
         }
