@@ -42,7 +42,7 @@ namespace VirtualPhotoOrganizer.Photo
                 new float[] { 0, -1, 0, 0, 0},
                 new float[] { 0, 0, -1, 0, 0},
                 new float[] { 0, 0, 0, 1, 0},
-                new float[] { 0, 0, 0, 0, 1}};
+                new float[] { 1, 1, 1, 0, 1}};
 
 				public static float[][] GetBrightnessMatrix(int percent)
 				{
