@@ -17,7 +17,19 @@ namespace VirtualPhotoOrganizer.Gdi32
 		/// </summary>
 		public HBITMAP(Bitmap bitmap)
 		{
-			_Bitmap = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), UsableFormat(bitmap.PixelFormat));
+			Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+			if (UsableFormat(bitmap.PixelFormat) == bitmap.PixelFormat)
+			{
+				_Bitmap = bitmap.Clone(rect, bitmap.PixelFormat);
+				return;
+			}
+
+			// libgdiplus' Clone keeps an indexed format, so the pixels are drawn over instead.
+			_Bitmap = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format32bppArgb);
+			using (Graphics g = Graphics.FromImage(_Bitmap))
+			{
+				g.DrawImage(bitmap, rect);
+			}
 		}
 
 		/// <summary>
