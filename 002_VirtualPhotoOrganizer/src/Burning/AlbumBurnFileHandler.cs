@@ -241,7 +241,7 @@ namespace VirtualPhotoOrganizer.Burning
 		/// Autorun opens the viewer with the root album file and uses an icon from the viewer
 		/// executable.
 		/// </summary>
-		string AutorunContent = "[autorun]\nopen=" + VPO_VIEWER + " \"" + ROOTALBUM + "\"\nicon=" + VPO_VIEWER + ", 3";
+		internal static string AutorunContent = "[autorun]\nopen=" + VPO_VIEWER + " \"" + ROOTALBUM + "\"\nicon=" + VPO_VIEWER + ", 3";
 		OperationAbort Cancel = new OperationAbort();
 	}
 }

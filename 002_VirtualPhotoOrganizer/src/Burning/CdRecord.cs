@@ -14,6 +14,7 @@ namespace VirtualPhotoOrganizer.Burning
 	/// Burns by piping mkisofs output into cdrecord through cmd.exe, and reads drive details from
 	/// cdrecord's own output.
 	/// </summary>
+	[IsBurnInterface]
 	class CdRecord : AlbumBurnFileHandler, IBurn
 	{
 		#region Quick File Handler Functions

@@ -12,6 +12,7 @@ namespace VirtualPhotoOrganizer.Burning
 	/// <summary>
 	/// Writes an album to an ISO file with mkisofs.exe from the application folder, not to a drive.
 	/// </summary>
+	[IsBurnInterface]
 	class Mkisofs : AlbumBurnFileHandler, IBurn
 	{
 		/// <summary>
