@@ -574,7 +574,7 @@ namespace VirtualPhotoOrganizer.Controls
 		/// <summary>
 		/// Move the selectednode up the tree
 		/// </summary>
-		private void MoveUp()
+		internal void MoveUp()
 		{
 			if(SelAlbum == null)
 				return;
@@ -631,7 +631,7 @@ namespace VirtualPhotoOrganizer.Controls
 		/// <summary>
 		/// Move the selectednode down the tree
 		/// </summary>
-		private void MoveDown()
+		internal void MoveDown()
 		{
 			if(SelAlbum == null)
 				return;
@@ -1135,7 +1135,7 @@ namespace VirtualPhotoOrganizer.Controls
 			}
 		}
 
-		private void miProp_Click(object sender, System.EventArgs e)
+		internal void miProp_Click(object sender, System.EventArgs e)
 		{
 			Album a = (Album)this.tvAlbums.SelectedNode.Tag;
 			AlbumProp prop = new AlbumProp(a);
@@ -1204,12 +1204,12 @@ namespace VirtualPhotoOrganizer.Controls
 			}
 		}
 
-		private void miExpAll_Click(object sender, System.EventArgs e)
+		internal void miExpAll_Click(object sender, System.EventArgs e)
 		{
 			this.tvAlbums.ExpandAll();
 		}
 
-		private void miColAll_Click(object sender, System.EventArgs e)
+		internal void miColAll_Click(object sender, System.EventArgs e)
 		{
 			this.tvAlbums.CollapseAll();
 		}
@@ -1350,7 +1350,7 @@ namespace VirtualPhotoOrganizer.Controls
 			}
 		}
 
-		private void miRenFile_Click(object sender, System.EventArgs e)
+		internal void miRenFile_Click(object sender, System.EventArgs e)
 		{
 			// The parent of a top-level album is the root album.
 			TreeNode tn = this.tvAlbums.SelectedNode.Parent;
