@@ -521,7 +521,6 @@ namespace VirtualPhotoOrganizer
 			// 
 			// MainForm
 			// 
-			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(752, 596);
 			this.Controls.Add(this.photosPane);
 			this.Controls.Add(this.splitter);
@@ -588,23 +587,30 @@ namespace VirtualPhotoOrganizer
 		}
 
 		/// <summary>
-		/// Asks the updater whether an update is waiting; runs off the UI thread. A failed check
-		/// counts as no update, so the start stays quiet.
+		/// Asks the updater whether an update is waiting; runs off the UI thread.
 		/// </summary>
 		private void CheckForUpdates()
 		{
-			bool available;
+			if(UpdateWaiting(UpdaterXml))
+			{
+				this.BeginInvoke(new MethodInvoker(OfferUpdate));
+			}
+		}
+
+		/// <summary>
+		/// Whether the updater finds a newer version for a file of its list. A failed check
+		/// counts as no update, so the start stays quiet.
+		/// </summary>
+		/// <param name="updaterXml">The updater's list of files</param>
+		internal static bool UpdateWaiting(string updaterXml)
+		{
 			try
 			{
-				available = new Updater.General().CheckForUpdates(false, UpdaterXml);
+				return new Updater.General().CheckForUpdates(false, updaterXml);
 			}
 			catch
 			{
-				available = false;
-			}
-			if(available)
-			{
-				this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				return false;
 			}
 		}
 
