@@ -300,7 +300,8 @@ namespace Tests
 			cdTree.AlbumDropped += delegate(TreeView src, TreeNode parent, TreeNode dest) { dropDest = dest; };
 			cdTree.DropNode(Tree.Nodes[0], null);
 			Assert.Null(dropDest);
-			Assert.Same(Tree.Nodes[0].Tag, cdTree.Nodes[0].Tag);
+			Assert.NotSame(Tree.Nodes[0].Tag, cdTree.Nodes[0].Tag);
+			Assert.Equal(((Album)Tree.Nodes[0].Tag).AlbumPath, ((Album)cdTree.Nodes[0].Tag).AlbumPath);
 			Assert.Single(Tree.Nodes);
 
 			MethodInfo enter = typeof(Control).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance);

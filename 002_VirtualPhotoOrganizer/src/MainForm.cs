@@ -838,6 +838,10 @@ namespace VirtualPhotoOrganizer
 		private void miBurn_Click(object sender, System.EventArgs e)
 		{
 			// wired by part burning
+			// With no burn interface the dialog says so and closes itself in its constructor.
+			CdBurnDialog dialog = new CdBurnDialog(albumsPane);
+			if (!dialog.IsDisposed)
+				dialog.ShowDialog();
 		}
 
 		#endregion

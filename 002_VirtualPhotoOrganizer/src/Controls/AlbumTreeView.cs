@@ -137,6 +137,8 @@ namespace VirtualPhotoOrganizer.Controls
 			{
 				// Clone copies the text, the Tag (the album) and the sub-nodes.
 				dropped = (TreeNode)node.Clone();
+				// The copy carries a copy of the album (the burn dialog renames and rebuilds it).
+				dropped.Tag = ((Album)node.Tag).BurnClone();
 			}
 
 			if(dest != null)
