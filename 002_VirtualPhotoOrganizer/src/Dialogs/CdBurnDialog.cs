@@ -238,6 +238,8 @@ namespace VirtualPhotoOrganizer.Dialogs
 		private void DisplayToolTip()
 		{
 			TreeView stv = GetSelectedTreeView();
+			// Mono sends the dragging tree MouseMove events from outside it.
+			if (stv == null) return;
 			TreeNode tn = stv.GetNodeAt(stv.PointToClient(CurrMPos));
 
 			if (tn != null)
