@@ -395,6 +395,7 @@ namespace Updater
 					streamWriter.Close();
 				}
 			}
+			zis.Close();
 		}
 
 		private static bool IsWithin(string basePrefix, string path)

@@ -512,10 +512,13 @@ namespace Updater
 		private void WizardUpdater_Closing(object sender, 
 			System.ComponentModel.CancelEventArgs e)
 		{
+			if (Cancel) return; // Application.Exit after a confirmed cancel closes the form again
 			if (Messages.AbortUpdate())
 			{
 				CancelOperationNow();
 			}
+			else
+				e.Cancel = true;
 		}
 
 		/// <summary>
