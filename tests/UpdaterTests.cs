@@ -212,6 +212,10 @@ namespace Tests
 			Assert.True(items[0].Checked && items[1].Checked);
 			Assert.True(((Button)Field(w, "bNext")).Enabled);
 			Assert.Equal(Path.Combine(dir, "a.dll"), ((RemoteFileInfo)items[0].Tag).LocalInfo.Path);
+			// a path with a leading \ is in the updater's folder
+			string exe = Path.GetFileName(Application.ExecutablePath);
+			Assert.Equal(Path.Combine(Application.StartupPath, exe), new UpdateItem(exe, "\\" + exe, desc).Path);
+			foreach (ListViewItem i in items) ((RemoteFileInfo)i.Tag).CleanUp();
 		}
 
 		[Fact]

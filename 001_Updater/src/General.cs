@@ -174,6 +174,7 @@ namespace Updater
 
         private void General_ProgressUpdate(int curr, int max, RemoteFileInfo rInfo)
         {
+            rInfo.CleanUp(); // nothing is downloaded here: drop the temporary file of a newer version
             if (rInfo.NewVersion)
             {
                 UpdateAvailable = true;
