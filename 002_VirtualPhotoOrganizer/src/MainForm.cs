@@ -636,32 +636,32 @@ namespace VirtualPhotoOrganizer
 
 		private void albumsPane_OpenAlbum(Album a)
 		{
-			// wired by part photospane
+			photosPane.OpenAlbum(a);
 		}
 
 		private void albumsPane_AddedPhotos(Album a)
 		{
-			// wired by part photospane
+			photosPane.RefreshAlbum(a);
 		}
 
 		private void albumsPane_AlbumNameChanged(Album a)
 		{
-			// wired by part photospane
+			photosPane.RefreshAlbum(a);
 		}
 
 		private void albumsPane_AlbumDeleted(Album a)
 		{
-			// wired by part photospane
+			photosPane.CloseAlbum(a);
 		}
 
 		private void albumsPane_PhotosEnter()
 		{
-			// wired by part photospane
+			photosPane.EnterPhotos();
 		}
 
 		private void albumsPane_PhotosDropped(Album a)
 		{
-			// wired by part photospane
+			photosPane.RefreshAlbum(a);
 		}
 
 		#endregion
@@ -781,52 +781,53 @@ namespace VirtualPhotoOrganizer
 
 		private void miCopy_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.Copy();
 		}
 
 		private void miCut_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.Cut();
 		}
 
 		private void miPaste_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.Paste();
 		}
 
 		private void miDelPhotos_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.DeletePhotos();
 		}
 
 		private void miRenPhoto_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.RenamePhoto();
 		}
 
 		private void miPInfo_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.ShowPhotoInfo();
 		}
 
 		private void miPrint_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.PrintPhotos();
 		}
 
 		private void miSlideShow_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.StartSlideShow();
 		}
 
 		private void miEditor_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.EditPhoto();
 		}
 
 		private void miSearch_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			SearchDialog sd = new SearchDialog(albumsPane, photosPane);
+			sd.Show();
 		}
 
 		private void miBurn_Click(object sender, System.EventArgs e)

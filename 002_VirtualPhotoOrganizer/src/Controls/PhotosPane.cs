@@ -119,11 +119,11 @@ namespace VirtualPhotoOrganizer.Controls
 			LsWarning = VpoResourceManager.GetString("Warning");
 			LsConfirmDel = VpoResourceManager.GetString("ConfirmDelPhotos");
 
-			this.miEdit.Text = VpoResourceManager.GetString("OpenPhoto");
+			this.miEdit.Text = VpoResourceManager.GetString("OpenInEditor");
 			this.miSlideShow.Text = VpoResourceManager.GetString("SlideShow");
-			this.miCopy.Text = VpoResourceManager.GetString("CopyPhotos");
-			this.miCut.Text = VpoResourceManager.GetString("CutPhotos");
-			this.miPaste.Text = VpoResourceManager.GetString("PastePhotos");
+			this.miCopy.Text = VpoResourceManager.GetString("Copy");
+			this.miCut.Text = VpoResourceManager.GetString("Cut");
+			this.miPaste.Text = VpoResourceManager.GetString("Paste");
 			this.miDel.Text = VpoResourceManager.GetString("Delete");
 			this.miRen.Text = VpoResourceManager.GetString("Rename");
 			this.miPrint.Text = VpoResourceManager.GetString("Print");
@@ -489,7 +489,7 @@ namespace VirtualPhotoOrganizer.Controls
 			// miEdit
 			// 
 			this.miEdit.Index = 0;
-			this.miEdit.Text = "Open photo";
+			this.miEdit.Text = "Open in editor";
 			this.miEdit.Click += new System.EventHandler(this.miEdit_Click);
 			// 
 			// miSlideShow
