@@ -90,7 +90,7 @@ namespace Tests
 
 		object Call(object o, string method, params object[] args)
 		{
-			return o.GetType().GetMethod(method, Any).Invoke(o, args);
+			return o.GetType().GetMethods(Any).Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(o, args);
 		}
 
 		object Field(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
@@ -141,7 +141,8 @@ namespace Tests
 				Assert.True(File.Exists(Path.Combine(Dir, "B", f)), f);
 			Assert.Equal(3, Titles(A).Length);
 			Assert.Equal(VPOClipboard.Photos.Select(p => p.Path), A.Photos.Where(p => p.Title != "a2").Select(p => p.Path));
-			Assert.Equal(new[] { "Copying0/2", "Copying1/2", "Copying2/2", "0/100" }, Progress);
+			string c = VpoResourceManager.GetString("Copying");
+			Assert.Equal(new[] { c + "0/2", c + "1/2", c + "2/2", "0/100" }, Progress);
 		}
 
 		[Fact]
@@ -187,7 +188,7 @@ namespace Tests
 
 			Assert.Equal(new[] { "a2" }, Titles(A));
 			Assert.Equal(new[] { "a2" }, List.Items.Cast<ListViewItem>().Select(i => i.Text));
-			Assert.Equal(new[] { "a2.jpg", "A.vpoa" }, Directory.GetFiles(Path.Combine(Dir, "A")).Select(Path.GetFileName).OrderBy(f => f.ToLower()));
+			Assert.Equal(new[] { "A.vpoa", "a2.jpg" }, Directory.GetFiles(Path.Combine(Dir, "A")).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal(new[] { "th_a2.jpg" }, Directory.GetFiles(Path.Combine(Dir, "A", "Thumbnails")).Select(Path.GetFileName));
 		}
 
