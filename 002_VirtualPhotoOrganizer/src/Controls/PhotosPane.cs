@@ -363,6 +363,12 @@ namespace VirtualPhotoOrganizer.Controls
 			if(i == -1)
 				i = 0;
 			SlideShow ss = new SlideShow(CurAlbum.Photos, i);
+			// Under Mono the form is maximized (and scaled to its font) only after it first draws,
+			// and its drawing buffer keeps that first size: it gets the whole screen from the start.
+			ss.WindowState = FormWindowState.Normal;
+			ss.StartPosition = FormStartPosition.Manual;
+			ss.AutoScale = false;
+			ss.Bounds = Screen.FromControl(this).Bounds;
 			ss.Show();
 			return ss;
 		}
