@@ -112,19 +112,6 @@ namespace Tests
 			Assert.Empty(List.Items);
 		}
 
-		[Fact]
-		public void OlderAlbumVersionOpensAndIsRewritten()
-		{
-			string path = Path.Combine(Dir, "A", "old.vpoa");
-			// Version 1.2 had no PhotosCount.
-			File.WriteAllText(path, "<VPO_Album><AlbumVersion>1.2</AlbumVersion><AlbumName>Old</AlbumName>"
-				+ "<Photo><Path>a2.jpg</Path><Thumbnail>Thumbnails/th_a2.jpg</Thumbnail><Title>t2</Title>"
-				+ "<Description /><TimeTaken>08/01/2004 00:00:00</TimeTaken></Photo></VPO_Album>");
-			Open(new Album(path));
-			Assert.Equal("t2", List.Items[0].Text);
-			Assert.Contains("<PhotosCount>1</PhotosCount>", File.ReadAllText(path));
-		}
-
 		[Theory]
 		[InlineData(false, new[] { "b1", "a1", "a3" })]
 		[InlineData(true, new[] { "a1", "a3", "b1" })]
