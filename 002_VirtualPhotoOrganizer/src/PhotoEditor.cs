@@ -549,7 +549,7 @@ namespace VirtualPhotoOrganizer
 			if (Path.GetFullPath(path) != Path.GetFullPath(p.Path))
 				return;
 			new Resizer().CreateThumbnail(p.Path, p.Thumbnail);
-			// TODO photos pane refresh
+			PPane.RefreshPhotos();
 			LoadPhoto();
 		}
 		#endregion
