@@ -595,13 +595,13 @@ namespace VirtualPhotoOrganizer
 			return b;
 		}
 
-		private NumericUpDown NewNumeric(Control parent, string name, int x, int y, int max, int value, EventHandler changed)
+		private NumericUpDown NewNumeric(Control parent, string name, int x, int y, int min, int max, int value, EventHandler changed)
 		{
 			NumericUpDown n = new NumericUpDown();
 			n.Name = name;
 			n.Location = new Point(x, y);
 			n.Size = new Size(72, 20);
-			n.Minimum = 1;
+			n.Minimum = min;
 			n.Maximum = max;
 			n.Value = value;
 			if (changed != null)
@@ -684,9 +684,9 @@ namespace VirtualPhotoOrganizer
 			this.lbSelHint.Size = new System.Drawing.Size(180, 30);
 			this.bCrop = NewButton(panelTools, "bCrop", 8, 36, 180, new EventHandler(this.bCrop_Click));
 			this.lbWidth = NewLabel(panelTools, "lbWidth", 8, 72, 100);
-			this.numWidth = NewNumeric(panelTools, "numWidth", 112, 70, 20000, 1, null);
+			this.numWidth = NewNumeric(panelTools, "numWidth", 112, 70, 1, 20000, 1, null);
 			this.lbHeight = NewLabel(panelTools, "lbHeight", 8, 96, 100);
-			this.numHeight = NewNumeric(panelTools, "numHeight", 112, 94, 20000, 1, null);
+			this.numHeight = NewNumeric(panelTools, "numHeight", 112, 94, 1, 20000, 1, null);
 			this.lbInterpolation = NewLabel(panelTools, "lbInterpolation", 8, 120, 180);
 			this.cbInterpolation = new System.Windows.Forms.ComboBox();
 			this.cbInterpolation.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
@@ -712,9 +712,9 @@ namespace VirtualPhotoOrganizer
 			this.lbRedEye = NewLabel(panelTools, "lbRedEye", 8, 454, 180);
 			this.lbRedEye.Font = new System.Drawing.Font(this.Font, System.Drawing.FontStyle.Bold);
 			this.lbTolerance = NewLabel(panelTools, "lbTolerance", 8, 476, 100);
-			this.numTolerance = NewNumeric(panelTools, "numTolerance", 112, 474, 100, 50, new EventHandler(this.RedEyeSettings_Changed));
+			this.numTolerance = NewNumeric(panelTools, "numTolerance", 112, 474, 0, 255, 50, new EventHandler(this.RedEyeSettings_Changed));
 			this.lbRESaturation = NewLabel(panelTools, "lbRESaturation", 8, 500, 100);
-			this.numRESaturation = NewNumeric(panelTools, "numRESaturation", 112, 498, 100, 80, new EventHandler(this.RedEyeSettings_Changed));
+			this.numRESaturation = NewNumeric(panelTools, "numRESaturation", 112, 498, 0, 100, 80, new EventHandler(this.RedEyeSettings_Changed));
 			this.cbPreview = NewCheckBox("cbPreview", 522, new EventHandler(this.RedEyeSettings_Changed));
 			this.bRemoveRedEye = NewButton(panelTools, "bRemoveRedEye", 8, 544, 180, new EventHandler(this.bRemoveRedEye_Click));
 			// 
