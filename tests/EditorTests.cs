@@ -244,7 +244,9 @@ namespace Tests
 			using (Image t = Image.FromFile(thumb))
 				Assert.Equal(new Size(XmlHandler.VpoSettings.ThumbWidth, XmlHandler.VpoSettings.ThumbHeight), t.Size);
 			ListView lv = Pane.Controls.OfType<ListView>().Single();
-			Color th = ((Bitmap)(lv.LargeImageList ?? lv.SmallImageList).Images[0]).GetPixel(20, 20);
+			Bitmap th0 = (Bitmap)lv.LargeImageList.Images[0];
+			// The photo's red quarter, centred in the thumbnail
+			Color th = th0.GetPixel(th0.Width / 2 - 20, th0.Height / 2 - 15);
 			Assert.True(th.R < 80 && th.G > 180, th.ToString());
 			// The saved file is now the unedited photo
 			Assert.False(Ctl<CheckBox>("cbInvert").Checked);

@@ -8,7 +8,6 @@ namespace VirtualPhotoOrganizer
 	using System.Windows.Forms;
 	using VirtualPhotoOrganizer.Controls;
 	using VirtualPhotoOrganizer.Dialogs;
-	using VirtualPhotoOrganizer.Gdi32;
 	using VirtualPhotoOrganizer.Photo;
 	using VirtualPhotoOrganizer.Util;
 
@@ -33,8 +32,6 @@ namespace VirtualPhotoOrganizer
 		/// </summary>
 		private Rectangle SelArea;
 		private Rectangle SelClientArea;
-		private HBITMAP ScreenBitmap;
-		private HDC ScreenHDC;
 		/// <summary>
 		/// Set while the controls are set from code, so their change events leave the photo alone.
 		/// </summary>
@@ -281,28 +278,14 @@ namespace VirtualPhotoOrganizer
 		}
 
 		/// <summary>
-		/// Copies the VPOBitmap's view into a bitmap of the picture box's size and draws it.
+		/// Draws the VPOBitmap's view, which has the picture box's size; reading ImageHDC redraws it
+		/// when an edit is pending.
 		/// </summary>
 		private void pbImage_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			if (_VPOImage == null)
 				return;
-			HDC hdcImage = _VPOImage.ImageHDC;
-			Rectangle r = _VPOImage.PhotoBounds;
-			if (ScreenBitmap == null || ScreenBitmap.Width != r.Width || ScreenBitmap.Height != r.Height)
-			{
-				if (ScreenBitmap != null)
-				{
-					ScreenHDC.Dispose();
-					ScreenBitmap.Dispose();
-				}
-				ScreenBitmap = new HBITMAP(r.Width, r.Height, PixelFormat.Format32bppArgb);
-				ScreenHDC = HDC.FromBitmap(ScreenBitmap);
-			}
-			ScreenHDC.StretchBlt(hdcImage, r, r);
-			Bitmap b = ScreenBitmap.GetGdiPlusBitmap();
-			e.Graphics.DrawImageUnscaled(b, 0, 0);
-			b.Dispose();
+			e.Graphics.DrawImageUnscaled(_VPOImage.ImageHDC.SelectedBitmap.Bitmap, 0, 0);
 		}
 
 		private void panelPhoto_Resize(object sender, System.EventArgs e)
@@ -565,11 +548,6 @@ namespace VirtualPhotoOrganizer
 			}
 			s.SaveSettings();
 			_VPOImage.Dispose();
-			if (ScreenBitmap != null)
-			{
-				ScreenHDC.Dispose();
-				ScreenBitmap.Dispose();
-			}
 		}
 
 		#region Windows Form Designer generated code
@@ -728,7 +706,8 @@ namespace VirtualPhotoOrganizer
 			// 
 			// PhotoEditor
 			// 
-			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			// No scaling by font: the window takes the size kept in the settings.
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
 			this.ClientSize = new System.Drawing.Size(768, 606);
 			this.Controls.Add(this.panelPhoto);
 			this.Controls.Add(this.panelTools);
