@@ -226,6 +226,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EnterOpensTheEditorAtTheSelectedPhoto()
+		{
+			Open(A, 1);
+			Call(Pane, "lvPhotos_KeyDown", List, new KeyEventArgs(Keys.Return));
+			PhotoEditor ed = Application.OpenForms.OfType<PhotoEditor>().Single();
+			Assert.Equal(1, Field(ed, "CurrIndex"));
+			ed.Close();
+		}
+
+		[Fact]
 		public void PrintHandsTheSelectedPhotosToPrinter()
 		{
 			Open(A, 1);
