@@ -59,6 +59,8 @@ namespace VirtualPhotoOrganizer
 		private System.Windows.Forms.MenuItem miTools;
 		private System.Windows.Forms.MenuItem miSearch;
 		private System.Windows.Forms.MenuItem miBurn;
+		private System.Windows.Forms.Timer tSplash;
+		int splashWait;
 		Settings settings;
 		string LsClipboard;
 		/// <summary>
@@ -550,7 +552,16 @@ namespace VirtualPhotoOrganizer
 
 		private void MainForm_Shown(object sender, System.EventArgs e)
 		{
-			SplashScrn.CloseSplashScreen(this);
+			if(settings.ShowSplashScreen)
+			{
+				// The splash comes up on its own thread and may not be there yet.
+				splashWait = 0;
+				tSplash = new System.Windows.Forms.Timer();
+				tSplash.Interval = 100;
+				tSplash.Tick += new EventHandler(tSplash_Tick);
+				tSplash.Start();
+				tSplash_Tick(null, EventArgs.Empty);
+			}
 
 			if(settings.CheckForUpdates)
 			{
@@ -558,6 +569,19 @@ namespace VirtualPhotoOrganizer
 				t.IsBackground = true;
 				t.Name = "UpdateCheck";
 				t.Start();
+			}
+		}
+
+		/// <summary>
+		/// Closes the splash screen once it is up (waits at most ten seconds)
+		/// </summary>
+		private void tSplash_Tick(object sender, System.EventArgs e)
+		{
+			SplashScrn splash = SplashScrn.SplashScreen;
+			if((splash != null && splash.IsHandleCreated) || ++splashWait > 100)
+			{
+				tSplash.Stop();
+				SplashScrn.CloseSplashScreen(this);
 			}
 		}
 
@@ -593,7 +617,14 @@ namespace VirtualPhotoOrganizer
 		{
 			if(UpdateWaiting(UpdaterXml))
 			{
-				this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				// The window may have been closed while the updater was asked.
+				try
+				{
+					this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				}
+				catch(InvalidOperationException)
+				{
+				}
 			}
 		}
 
