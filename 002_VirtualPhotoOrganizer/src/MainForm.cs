@@ -59,6 +59,8 @@ namespace VirtualPhotoOrganizer
 		private System.Windows.Forms.MenuItem miTools;
 		private System.Windows.Forms.MenuItem miSearch;
 		private System.Windows.Forms.MenuItem miBurn;
+		private System.Windows.Forms.Timer tSplash;
+		int splashWait;
 		Settings settings;
 		string LsClipboard;
 		/// <summary>
@@ -550,7 +552,16 @@ namespace VirtualPhotoOrganizer
 
 		private void MainForm_Shown(object sender, System.EventArgs e)
 		{
-			SplashScrn.CloseSplashScreen(this);
+			if(settings.ShowSplashScreen)
+			{
+				// The splash comes up on its own thread and may not be there yet.
+				splashWait = 0;
+				tSplash = new System.Windows.Forms.Timer();
+				tSplash.Interval = 100;
+				tSplash.Tick += new EventHandler(tSplash_Tick);
+				tSplash.Start();
+				tSplash_Tick(null, EventArgs.Empty);
+			}
 
 			if(settings.CheckForUpdates)
 			{
@@ -558,6 +569,19 @@ namespace VirtualPhotoOrganizer
 				t.IsBackground = true;
 				t.Name = "UpdateCheck";
 				t.Start();
+			}
+		}
+
+		/// <summary>
+		/// Closes the splash screen once it is up (waits at most ten seconds)
+		/// </summary>
+		private void tSplash_Tick(object sender, System.EventArgs e)
+		{
+			SplashScrn splash = SplashScrn.SplashScreen;
+			if((splash != null && splash.IsHandleCreated) || ++splashWait > 100)
+			{
+				tSplash.Stop();
+				SplashScrn.CloseSplashScreen(this);
 			}
 		}
 
@@ -593,7 +617,14 @@ namespace VirtualPhotoOrganizer
 		{
 			if(UpdateWaiting(UpdaterXml))
 			{
-				this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				// The window may have been closed while the updater was asked.
+				try
+				{
+					this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				}
+				catch(InvalidOperationException)
+				{
+				}
 			}
 		}
 
@@ -642,32 +673,32 @@ namespace VirtualPhotoOrganizer
 
 		private void albumsPane_OpenAlbum(Album a)
 		{
-			// wired by part photospane
+			photosPane.OpenAlbum(a);
 		}
 
 		private void albumsPane_AddedPhotos(Album a)
 		{
-			// wired by part photospane
+			photosPane.RefreshAlbum(a);
 		}
 
 		private void albumsPane_AlbumNameChanged(Album a)
 		{
-			// wired by part photospane
+			photosPane.RefreshAlbum(a);
 		}
 
 		private void albumsPane_AlbumDeleted(Album a)
 		{
-			// wired by part photospane
+			photosPane.CloseAlbum(a);
 		}
 
 		private void albumsPane_PhotosEnter()
 		{
-			// wired by part photospane
+			photosPane.EnterPhotos();
 		}
 
 		private void albumsPane_PhotosDropped(Album a)
 		{
-			// wired by part photospane
+			photosPane.RefreshAlbum(a);
 		}
 
 		#endregion
@@ -787,52 +818,53 @@ namespace VirtualPhotoOrganizer
 
 		private void miCopy_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.Copy();
 		}
 
 		private void miCut_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.Cut();
 		}
 
 		private void miPaste_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.Paste();
 		}
 
 		private void miDelPhotos_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.DeletePhotos();
 		}
 
 		private void miRenPhoto_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.RenamePhoto();
 		}
 
 		private void miPInfo_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.ShowPhotoInfo();
 		}
 
 		private void miPrint_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.PrintPhotos();
 		}
 
 		private void miSlideShow_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.StartSlideShow();
 		}
 
 		private void miEditor_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			photosPane.EditPhoto();
 		}
 
 		private void miSearch_Click(object sender, System.EventArgs e)
 		{
-			// wired by part photospane
+			SearchDialog sd = new SearchDialog(albumsPane, photosPane);
+			sd.Show();
 		}
 
 		private void miBurn_Click(object sender, System.EventArgs e)
