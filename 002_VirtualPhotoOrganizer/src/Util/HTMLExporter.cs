@@ -206,7 +206,7 @@ namespace VirtualPhotoOrganizer.Util
       ProgUpdate.BeginInvokeProcessFinished();
             
       // Callback aufrufen
-      doneDel.Invoke(Cancel.Value);
+      doneDel.Invoke(!Cancel.Value);
       // Resets the flag after the callback so a later export on the same instance does not stop at
       // once.
       Cancel.Value = false;
