@@ -15,6 +15,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		private System.Windows.Forms.Label lbText;
 		private System.Windows.Forms.ProgressBar pbProgress;
 		private System.Windows.Forms.Button bCancel;
+		private bool Finished;
 
 		public event CancelProcessDelegate CancelProcess;
 
@@ -65,12 +66,13 @@ namespace VirtualPhotoOrganizer.Dialogs
 			// ProgressDialog
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			// Set before ClientSize: Mono keeps the client size only for the border style known then.
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.ClientSize = new System.Drawing.Size(360, 100);
 			this.ControlBox = false;
 			this.Controls.Add(this.bCancel);
 			this.Controls.Add(this.pbProgress);
 			this.Controls.Add(this.lbText);
-			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "ProgressDialog";
@@ -117,7 +119,25 @@ namespace VirtualPhotoOrganizer.Dialogs
 		/// </summary>
 		public void BeginInvokeProcessFinished()
 		{
-			BeginInvoke(new MethodInvoker(Close));
+			BeginInvoke(new MethodInvoker(delegate
+			{
+				Finished = true;
+				Close();
+			}));
+		}
+
+		/// <summary>
+		/// Closing the window while the process runs (by the window manager) stands for Cancel:
+		/// the dialog stays until the process reports its end, as later updates need it.
+		/// </summary>
+		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+		{
+			if (!Finished)
+			{
+				e.Cancel = true;
+				bCancel_Click(this, EventArgs.Empty);
+			}
+			base.OnClosing(e);
 		}
 
 		private void bCancel_Click(object sender, System.EventArgs e)
