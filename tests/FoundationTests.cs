@@ -75,6 +75,32 @@ namespace Tests
 			Assert.Equal(sub.AlbumPath, s.AlbumPath);
 		}
 
+		/// <summary>
+		/// A sub-album is stored relative to the album's folder wherever it lies, also in a folder
+		/// whose name begins with the album folder's name; one whose file is gone is skipped.
+		/// </summary>
+		[Theory]
+		[InlineData("a/sub", "./sub/Sub.vpoa", false)]
+		[InlineData("c/d", "./../c/d/Sub.vpoa", false)]
+		[InlineData("ab", "./../ab/Sub.vpoa", false)]
+		[InlineData("b", "./../b/Sub.vpoa", true)]
+		public void SubAlbumIsStoredRelativeAndSkippedWhenGone(string folder, string stored, bool gone)
+		{
+			Album album = new Album("Trip", Path.Combine(MakeDir("a"), "Trip.vpoa"));
+			Album sub = new Album("Sub", Path.Combine(MakeDir(folder), "Sub.vpoa"));
+			sub.SaveAlbum();
+			album.Albums.Add(sub);
+			album.SaveAlbum();
+			Assert.Contains("<SubAlbum>" + stored + "</SubAlbum>", File.ReadAllText(album.AlbumPath));
+			if (gone)
+				File.Delete(sub.AlbumPath);
+
+			Album loaded = new Album(album.AlbumPath);
+			Assert.Equal(gone ? 0 : 1, loaded.Albums.Count);
+			if (!gone)
+				Assert.Equal(sub.AlbumPath, loaded.Albums[0].AlbumPath);
+		}
+
 		const string OldPhotos =
 			"<Photo>\n <Path>p1.jpg</Path>\n <Thumbnail>Thumbnails/th_p1.png</Thumbnail>\n <Title>Beach</Title>\n" +
 			" <Description>Sun &amp; sea</Description>\n <TimeTaken>{1}</TimeTaken>\n</Photo>\n" +
@@ -147,6 +173,21 @@ namespace Tests
 			Settings again = new Settings();
 			Assert.Equal(900, again.MainWidth);
 			Assert.False(again.FirstStart);
+		}
+
+		/// <summary>
+		/// Values that are missing or can't be read fall back to the defaults.
+		/// </summary>
+		[Theory]
+		[InlineData("<VPO_Settings><General><MainWidth>wide</MainWidth><FirstStart>maybe</FirstStart></General><Photo><ThumbWidth>99999999999</ThumbWidth></Photo></VPO_Settings>")]
+		[InlineData("<VPO_Settings><General /></VPO_Settings>")]
+		public void UnreadableSettingsFallBackToDefaults(string xml)
+		{
+			File.WriteAllText(XmlHandler.GetSettingsFile(), xml);
+			Settings s = new Settings();
+			Assert.Equal(760, s.MainWidth);
+			Assert.True(s.FirstStart);
+			Assert.Equal(150, s.ThumbWidth);
 		}
 
 		/// <summary>

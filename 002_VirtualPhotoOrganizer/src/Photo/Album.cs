@@ -591,6 +591,8 @@ namespace VirtualPhotoOrganizer.Photo
 			}
 
 			// Got here? Then we want to do evil things to the path. Evil muahaha
+			// Starts before the mismatch, which may be the separator after a shorter folder name (C:\A\ against C:\AB\).
+			i--;
 			while (baseDir[i] != Path.DirectorySeparatorChar)
 				i--;
 
