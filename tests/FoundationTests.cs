@@ -245,18 +245,7 @@ namespace Tests
 		[Fact]
 		public void ProgressDialogDrivesAddingPhotosToTheEnd()
 		{
-			PhotoCollection photos = MakeSources(3);
-			try
-			{
-				new Resizer().CreateThumbnail(photos[0].Path, Path.Combine(Dir, "probe.png"));
-			}
-			catch (NotImplementedException)
-			{
-				// The imaging part's Resizer is not in yet: its thumbnail phase would throw on the
-				// worker thread. The copy phase is covered by the Cancel test below.
-				return;
-			}
-			Album album = AddPhotos(photos, new ProgressDialog());
+			Album album = AddPhotos(MakeSources(3), new ProgressDialog());
 
 			Album saved = new Album(album.AlbumPath);
 			Assert.Equal(3, saved.Photos.Count);
