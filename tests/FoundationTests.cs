@@ -75,6 +75,32 @@ namespace Tests
 			Assert.Equal(sub.AlbumPath, s.AlbumPath);
 		}
 
+		/// <summary>
+		/// A sub-album is stored relative to the album's folder wherever it lies, also in a folder
+		/// whose name begins with the album folder's name; one whose file is gone is skipped.
+		/// </summary>
+		[Theory]
+		[InlineData("a/sub", "./sub/Sub.vpoa", false)]
+		[InlineData("c/d", "./../c/d/Sub.vpoa", false)]
+		[InlineData("ab", "./../ab/Sub.vpoa", false)]
+		[InlineData("b", "./../b/Sub.vpoa", true)]
+		public void SubAlbumIsStoredRelativeAndSkippedWhenGone(string folder, string stored, bool gone)
+		{
+			Album album = new Album("Trip", Path.Combine(MakeDir("a"), "Trip.vpoa"));
+			Album sub = new Album("Sub", Path.Combine(MakeDir(folder), "Sub.vpoa"));
+			sub.SaveAlbum();
+			album.Albums.Add(sub);
+			album.SaveAlbum();
+			Assert.Contains("<SubAlbum>" + stored + "</SubAlbum>", File.ReadAllText(album.AlbumPath));
+			if (gone)
+				File.Delete(sub.AlbumPath);
+
+			Album loaded = new Album(album.AlbumPath);
+			Assert.Equal(gone ? 0 : 1, loaded.Albums.Count);
+			if (!gone)
+				Assert.Equal(sub.AlbumPath, loaded.Albums[0].AlbumPath);
+		}
+
 		const string OldPhotos =
 			"<Photo>\n <Path>p1.jpg</Path>\n <Thumbnail>Thumbnails/th_p1.png</Thumbnail>\n <Title>Beach</Title>\n" +
 			" <Description>Sun &amp; sea</Description>\n <TimeTaken>{1}</TimeTaken>\n</Photo>\n" +
@@ -150,6 +176,21 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// Values that are missing or can't be read fall back to the defaults.
+		/// </summary>
+		[Theory]
+		[InlineData("<VPO_Settings><General><MainWidth>wide</MainWidth><FirstStart>maybe</FirstStart></General><Photo><ThumbWidth>99999999999</ThumbWidth></Photo></VPO_Settings>")]
+		[InlineData("<VPO_Settings><General /></VPO_Settings>")]
+		public void UnreadableSettingsFallBackToDefaults(string xml)
+		{
+			File.WriteAllText(XmlHandler.GetSettingsFile(), xml);
+			Settings s = new Settings();
+			Assert.Equal(760, s.MainWidth);
+			Assert.True(s.FirstStart);
+			Assert.Equal(150, s.ThumbWidth);
+		}
+
+		/// <summary>
 		/// Every key that the program's code asks of the string table has an English text.
 		/// </summary>
 		[Fact]
@@ -204,18 +245,7 @@ namespace Tests
 		[Fact]
 		public void ProgressDialogDrivesAddingPhotosToTheEnd()
 		{
-			PhotoCollection photos = MakeSources(3);
-			try
-			{
-				new Resizer().CreateThumbnail(photos[0].Path, Path.Combine(Dir, "probe.png"));
-			}
-			catch (NotImplementedException)
-			{
-				// The imaging part's Resizer is not in yet: its thumbnail phase would throw on the
-				// worker thread. The copy phase is covered by the Cancel test below.
-				return;
-			}
-			Album album = AddPhotos(photos, new ProgressDialog());
+			Album album = AddPhotos(MakeSources(3), new ProgressDialog());
 
 			Album saved = new Album(album.AlbumPath);
 			Assert.Equal(3, saved.Photos.Count);
