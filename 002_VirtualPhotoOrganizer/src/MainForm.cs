@@ -805,6 +805,9 @@ namespace VirtualPhotoOrganizer
 		private void miExportHTML_Click(object sender, System.EventArgs e)
 		{
 			// wired by part htmlexport
+			HtmlExportDialog hed = new HtmlExportDialog(albumsPane.SelectedAlbum);
+			hed.ShowDialog(this);
+			hed.Dispose();
 		}
 
 		private void miExit_Click(object sender, System.EventArgs e)
