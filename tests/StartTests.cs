@@ -331,6 +331,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Albums_AddedPhotosLandInTheFolderAndReachTheWindowThread()
+		{
+			string a = MakeAlbum("A");
+			ShowMain(a);
+			PhotoCollection photos = new PhotoCollection();
+			foreach(string name in new string[] { "p1.png", "p2.png" })
+			{
+				string file = Path.Combine(Dir, name);
+				using(System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(40, 30))
+					bmp.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+				photos.Add(new VirtualPhotoOrganizer.Photo.Photo(file, "", name, "", DateTime.Now));
+			}
+			int thread = -1;
+			Pane.AddedPhotos += delegate { thread = System.Threading.Thread.CurrentThread.ManagedThreadId; };
+			// AddPhotosFromFiles asks through modal dialogs first; this is what it then runs.
+			PhotosAdder.PhotosAddedDelegate added = (PhotosAdder.PhotosAddedDelegate)Delegate.CreateDelegate(
+				typeof(PhotosAdder.PhotosAddedDelegate), Pane, "PhotosAdded");
+			new AlbumCreator().AddPhotosToAlbum(Pane.SelectedAlbum, photos, false, new ProgressDialog(), added);
+			DateTime end = DateTime.Now.AddSeconds(20);
+			while(thread == -1 && DateTime.Now < end)
+				Application.DoEvents();
+
+			Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, thread);
+			Album saved = new Album(a);
+			Assert.Equal(2, saved.Photos.Count);
+			foreach(VirtualPhotoOrganizer.Photo.Photo p in saved.Photos)
+			{
+				Assert.Equal(Path.GetDirectoryName(a), Path.GetDirectoryName(p.Path));
+				Assert.True(File.Exists(p.Thumbnail));
+			}
+		}
+
+		[Fact]
 		public void Albums_PropertiesExpandAndCollapse()
 		{
 			string a = MakeAlbum("A");
