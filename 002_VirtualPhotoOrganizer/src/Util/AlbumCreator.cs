@@ -163,6 +163,8 @@ namespace VirtualPhotoOrganizer.Util {
 										ex++;
 										filename = fi.Name.Substring(0, fi.Name.Length-fi.Extension.Length) + '_' + ex.ToString()+fi.Extension;
 									}
+									// The renamed photo gets its own thumbnail, not the one of the photo already there.
+									thumbName = thumbPath + Path.GetFileNameWithoutExtension(filename) + ".png";
 
 									// Add the photo with the new filename
 									File.Copy(ph.Path, directory + System.IO.Path.DirectorySeparatorChar + filename, true);
