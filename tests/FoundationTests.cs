@@ -290,7 +290,9 @@ namespace Tests
 				Application.DoEvents();
 				Assert.True(dlg.Visible);
 				Assert.Equal("/album/img1.jpg", dlg.Text);
-				((CheckBox)dlg.Controls["cbUseThis"]).Checked = true;
+				CheckBox cb = (CheckBox)dlg.Controls["cbUseThis"];
+				Assert.True(dlg.ClientRectangle.Contains(cb.Bounds));
+				cb.Checked = true;
 				Assert.True(useThis);
 				dlg.Close();
 			}

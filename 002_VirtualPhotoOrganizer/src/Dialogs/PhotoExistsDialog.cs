@@ -120,6 +120,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 			// PhotoExistsDialog
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.ClientSize = new System.Drawing.Size(464, 142);
 			this.ControlBox = false;
 			this.Controls.Add(this.lbMain);
@@ -127,7 +128,6 @@ namespace VirtualPhotoOrganizer.Dialogs
 			this.Controls.Add(this.bSkip);
 			this.Controls.Add(this.bRename);
 			this.Controls.Add(this.bOverwrite);
-			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "PhotoExistsDialog";
