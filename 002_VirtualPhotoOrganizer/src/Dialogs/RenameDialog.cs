@@ -141,6 +141,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 			this.bCancel.Text = "Cancel";
 			this.bCancel.Click += new System.EventHandler(this.bCancel_Click);
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.ClientSize = new System.Drawing.Size(336, 126);
 			this.ControlBox = false;
 			this.Controls.Add(this.bCancel);
@@ -149,7 +150,6 @@ namespace VirtualPhotoOrganizer.Dialogs
 			this.Controls.Add(this.lbFolderN);
 			this.Controls.Add(this.lbFileN);
 			this.Controls.Add(this.tbFileN);
-			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "RenameDialog";
