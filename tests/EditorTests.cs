@@ -96,15 +96,8 @@ namespace Tests
 		T Ctl<T>(string name) where T : Control { return (T)Ed.Controls.Find(name, true).Single(); }
 		void Click(string button) { Ctl<Button>(button).PerformClick(); }
 
-		/// <summary>What the picture box shows, painted as on screen.</summary>
-		Bitmap Screen()
-		{
-			PictureBox pb = Ed.PbImage;
-			Bitmap b = new Bitmap(pb.Width, pb.Height);
-			using (Graphics g = Graphics.FromImage(b))
-				typeof(Control).GetMethod("OnPaint", Any).Invoke(pb, new object[] { new PaintEventArgs(g, pb.ClientRectangle) });
-			return b;
-		}
+		/// <summary>What the picture box shows.</summary>
+		Bitmap Screen() { return new Bitmap(Ed.PbImage.Image); }
 
 		Color ScreenAt(double fx, double fy)
 		{

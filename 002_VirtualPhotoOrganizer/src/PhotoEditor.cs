@@ -245,7 +245,7 @@ namespace VirtualPhotoOrganizer
 			Selector.NewPhoto(new Rectangle(0, 0, w, h));
 			ClearSelection();
 			UpdateStatus();
-			pbImage.Invalidate();
+			ShowImage();
 		}
 
 		private void ClearSelection()
@@ -278,14 +278,16 @@ namespace VirtualPhotoOrganizer
 		}
 
 		/// <summary>
-		/// Draws the VPOBitmap's view, which has the picture box's size; reading ImageHDC redraws it
-		/// when an edit is pending.
+		/// Shows a copy of the VPOBitmap's view, which has the picture box's size; reading
+		/// ImageHDC redraws it when an edit is pending. The copy is 32 bpp: under Mono a 24 bpp
+		/// bitmap (as JPEG photos give) is not drawn on screen.
 		/// </summary>
-		private void pbImage_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+		private void ShowImage()
 		{
-			if (_VPOImage == null)
-				return;
-			e.Graphics.DrawImageUnscaled(_VPOImage.ImageHDC.SelectedBitmap.Bitmap, 0, 0);
+			Image old = pbImage.Image;
+			pbImage.Image = new Bitmap(_VPOImage.ImageHDC.SelectedBitmap.Bitmap);
+			if (old != null)
+				old.Dispose();
 		}
 
 		private void panelPhoto_Resize(object sender, System.EventArgs e)
@@ -302,6 +304,7 @@ namespace VirtualPhotoOrganizer
 			if (_VPOImage.Cropping || _VPOImage.AntiRedEyePreview)
 			{
 				ClearSelection();
+				ShowImage();
 				pbImage.Refresh();
 			}
 		}
@@ -330,7 +333,7 @@ namespace VirtualPhotoOrganizer
 				bRemoveRedEye.Enabled = true;
 			}
 			UpdateStatus();
-			pbImage.Invalidate();
+			ShowImage();
 		}
 		#endregion
 
@@ -366,7 +369,7 @@ namespace VirtualPhotoOrganizer
 				_VPOImage.AdjustSaturation(tbSaturation.Value);
 			else
 				_VPOImage.AdjustGamma(tbGamma.Value);
-			pbImage.Invalidate();
+			ShowImage();
 		}
 
 		/// <summary>
@@ -383,7 +386,7 @@ namespace VirtualPhotoOrganizer
 				_VPOImage.ConvertToSepia();
 			else
 				_VPOImage.InvertImage();
-			pbImage.Invalidate();
+			ShowImage();
 		}
 
 		private void RedEyeSettings_Changed(object sender, System.EventArgs e)
@@ -394,7 +397,7 @@ namespace VirtualPhotoOrganizer
 				PreviewRedEye();
 			else if (_VPOImage.AntiRedEyePreview)
 				_VPOImage.EndAntiRedEyePreview();
-			pbImage.Invalidate();
+			ShowImage();
 		}
 
 		private void bRemoveRedEye_Click(object sender, System.EventArgs e)
@@ -404,7 +407,7 @@ namespace VirtualPhotoOrganizer
 			Selector.NewPhoto(new Rectangle(0, 0, pbImage.Width, pbImage.Height));
 			ClearSelection();
 			UpdateStatus();
-			pbImage.Invalidate();
+			ShowImage();
 		}
 
 		private void bReset_Click(object sender, System.EventArgs e)
@@ -629,7 +632,6 @@ namespace VirtualPhotoOrganizer
 			// 
 			this.pbImage.Name = "pbImage";
 			this.pbImage.TabStop = false;
-			this.pbImage.Paint += new System.Windows.Forms.PaintEventHandler(this.pbImage_Paint);
 			// 
 			// panelPhoto
 			// 
@@ -657,44 +659,44 @@ namespace VirtualPhotoOrganizer
 			this.panelTools.AutoScroll = true;
 			this.panelTools.Dock = System.Windows.Forms.DockStyle.Right;
 			this.panelTools.Name = "panelTools";
-			this.panelTools.Size = new System.Drawing.Size(212, 560);
+			this.panelTools.Size = new System.Drawing.Size(216, 560);
 			this.lbSelHint = NewLabel(panelTools, "lbSelHint", 8, 4, 180);
 			this.lbSelHint.Size = new System.Drawing.Size(180, 30);
 			this.bCrop = NewButton(panelTools, "bCrop", 8, 36, 180, new EventHandler(this.bCrop_Click));
-			this.lbWidth = NewLabel(panelTools, "lbWidth", 8, 72, 100);
-			this.numWidth = NewNumeric(panelTools, "numWidth", 112, 70, 1, 20000, 1, null);
-			this.lbHeight = NewLabel(panelTools, "lbHeight", 8, 96, 100);
-			this.numHeight = NewNumeric(panelTools, "numHeight", 112, 94, 1, 20000, 1, null);
-			this.lbInterpolation = NewLabel(panelTools, "lbInterpolation", 8, 120, 180);
+			this.lbWidth = NewLabel(panelTools, "lbWidth", 8, 68, 100);
+			this.numWidth = NewNumeric(panelTools, "numWidth", 112, 66, 1, 20000, 1, null);
+			this.lbHeight = NewLabel(panelTools, "lbHeight", 8, 92, 100);
+			this.numHeight = NewNumeric(panelTools, "numHeight", 112, 90, 1, 20000, 1, null);
+			this.lbInterpolation = NewLabel(panelTools, "lbInterpolation", 8, 114, 180);
 			this.cbInterpolation = new System.Windows.Forms.ComboBox();
 			this.cbInterpolation.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbInterpolation.Items.AddRange(new object[] {
 				"NearestNeighbor", "Bilinear", "Bicubic", "HighQualityBilinear", "HighQualityBicubic"});
-			this.cbInterpolation.Location = new System.Drawing.Point(8, 138);
+			this.cbInterpolation.Location = new System.Drawing.Point(8, 132);
 			this.cbInterpolation.Name = "cbInterpolation";
 			this.cbInterpolation.SelectedIndex = 4;
 			this.cbInterpolation.Size = new System.Drawing.Size(180, 21);
 			this.panelTools.Controls.Add(this.cbInterpolation);
-			this.bResize = NewButton(panelTools, "bResize", 8, 164, 180, new EventHandler(this.bResize_Click));
-			this.lbBrightness = NewLabel(panelTools, "lbBrightness", 8, 198, 180);
-			this.tbBrightness = NewTrackBar("tbBrightness", 214);
-			this.lbContrast = NewLabel(panelTools, "lbContrast", 8, 244, 180);
-			this.tbContrast = NewTrackBar("tbContrast", 260);
-			this.lbSaturation = NewLabel(panelTools, "lbSaturation", 8, 290, 180);
-			this.tbSaturation = NewTrackBar("tbSaturation", 306);
-			this.lbGamma = NewLabel(panelTools, "lbGamma", 8, 336, 180);
-			this.tbGamma = NewTrackBar("tbGamma", 352);
-			this.cbGrayscale = NewCheckBox("cbGrayscale", 384, new EventHandler(this.cbEffect_CheckedChanged));
-			this.cbSepia = NewCheckBox("cbSepia", 404, new EventHandler(this.cbEffect_CheckedChanged));
-			this.cbInvert = NewCheckBox("cbInvert", 424, new EventHandler(this.cbEffect_CheckedChanged));
-			this.lbRedEye = NewLabel(panelTools, "lbRedEye", 8, 454, 180);
+			this.bResize = NewButton(panelTools, "bResize", 8, 158, 180, new EventHandler(this.bResize_Click));
+			this.lbBrightness = NewLabel(panelTools, "lbBrightness", 8, 188, 180);
+			this.tbBrightness = NewTrackBar("tbBrightness", 204);
+			this.lbContrast = NewLabel(panelTools, "lbContrast", 8, 232, 180);
+			this.tbContrast = NewTrackBar("tbContrast", 248);
+			this.lbSaturation = NewLabel(panelTools, "lbSaturation", 8, 276, 180);
+			this.tbSaturation = NewTrackBar("tbSaturation", 292);
+			this.lbGamma = NewLabel(panelTools, "lbGamma", 8, 320, 180);
+			this.tbGamma = NewTrackBar("tbGamma", 336);
+			this.cbGrayscale = NewCheckBox("cbGrayscale", 366, new EventHandler(this.cbEffect_CheckedChanged));
+			this.cbSepia = NewCheckBox("cbSepia", 386, new EventHandler(this.cbEffect_CheckedChanged));
+			this.cbInvert = NewCheckBox("cbInvert", 406, new EventHandler(this.cbEffect_CheckedChanged));
+			this.lbRedEye = NewLabel(panelTools, "lbRedEye", 8, 432, 180);
 			this.lbRedEye.Font = new System.Drawing.Font(this.Font, System.Drawing.FontStyle.Bold);
-			this.lbTolerance = NewLabel(panelTools, "lbTolerance", 8, 476, 100);
-			this.numTolerance = NewNumeric(panelTools, "numTolerance", 112, 474, 0, 255, 50, new EventHandler(this.RedEyeSettings_Changed));
-			this.lbRESaturation = NewLabel(panelTools, "lbRESaturation", 8, 500, 100);
-			this.numRESaturation = NewNumeric(panelTools, "numRESaturation", 112, 498, 0, 100, 80, new EventHandler(this.RedEyeSettings_Changed));
-			this.cbPreview = NewCheckBox("cbPreview", 522, new EventHandler(this.RedEyeSettings_Changed));
-			this.bRemoveRedEye = NewButton(panelTools, "bRemoveRedEye", 8, 544, 180, new EventHandler(this.bRemoveRedEye_Click));
+			this.lbTolerance = NewLabel(panelTools, "lbTolerance", 8, 454, 100);
+			this.numTolerance = NewNumeric(panelTools, "numTolerance", 112, 452, 0, 255, 50, new EventHandler(this.RedEyeSettings_Changed));
+			this.lbRESaturation = NewLabel(panelTools, "lbRESaturation", 8, 478, 100);
+			this.numRESaturation = NewNumeric(panelTools, "numRESaturation", 112, 476, 0, 100, 80, new EventHandler(this.RedEyeSettings_Changed));
+			this.cbPreview = NewCheckBox("cbPreview", 498, new EventHandler(this.RedEyeSettings_Changed));
+			this.bRemoveRedEye = NewButton(panelTools, "bRemoveRedEye", 8, 520, 180, new EventHandler(this.bRemoveRedEye_Click));
 			// 
 			// lbStatus
 			// 
