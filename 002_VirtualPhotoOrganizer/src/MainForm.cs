@@ -59,6 +59,8 @@ namespace VirtualPhotoOrganizer
 		private System.Windows.Forms.MenuItem miTools;
 		private System.Windows.Forms.MenuItem miSearch;
 		private System.Windows.Forms.MenuItem miBurn;
+		private System.Windows.Forms.Timer tSplash;
+		int splashWait;
 		Settings settings;
 		string LsClipboard;
 		/// <summary>
@@ -521,7 +523,6 @@ namespace VirtualPhotoOrganizer
 			// 
 			// MainForm
 			// 
-			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(752, 596);
 			this.Controls.Add(this.photosPane);
 			this.Controls.Add(this.splitter);
@@ -551,7 +552,16 @@ namespace VirtualPhotoOrganizer
 
 		private void MainForm_Shown(object sender, System.EventArgs e)
 		{
-			SplashScrn.CloseSplashScreen(this);
+			if(settings.ShowSplashScreen)
+			{
+				// The splash comes up on its own thread and may not be there yet.
+				splashWait = 0;
+				tSplash = new System.Windows.Forms.Timer();
+				tSplash.Interval = 100;
+				tSplash.Tick += new EventHandler(tSplash_Tick);
+				tSplash.Start();
+				tSplash_Tick(null, EventArgs.Empty);
+			}
 
 			if(settings.CheckForUpdates)
 			{
@@ -559,6 +569,19 @@ namespace VirtualPhotoOrganizer
 				t.IsBackground = true;
 				t.Name = "UpdateCheck";
 				t.Start();
+			}
+		}
+
+		/// <summary>
+		/// Closes the splash screen once it is up (waits at most ten seconds)
+		/// </summary>
+		private void tSplash_Tick(object sender, System.EventArgs e)
+		{
+			SplashScrn splash = SplashScrn.SplashScreen;
+			if((splash != null && splash.IsHandleCreated) || ++splashWait > 100)
+			{
+				tSplash.Stop();
+				SplashScrn.CloseSplashScreen(this);
 			}
 		}
 
@@ -588,23 +611,37 @@ namespace VirtualPhotoOrganizer
 		}
 
 		/// <summary>
-		/// Asks the updater whether an update is waiting; runs off the UI thread. A failed check
-		/// counts as no update, so the start stays quiet.
+		/// Asks the updater whether an update is waiting; runs off the UI thread.
 		/// </summary>
 		private void CheckForUpdates()
 		{
-			bool available;
+			if(UpdateWaiting(UpdaterXml))
+			{
+				// The window may have been closed while the updater was asked.
+				try
+				{
+					this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				}
+				catch(InvalidOperationException)
+				{
+				}
+			}
+		}
+
+		/// <summary>
+		/// Whether the updater finds a newer version for a file of its list. A failed check
+		/// counts as no update, so the start stays quiet.
+		/// </summary>
+		/// <param name="updaterXml">The updater's list of files</param>
+		internal static bool UpdateWaiting(string updaterXml)
+		{
 			try
 			{
-				available = new Updater.General().CheckForUpdates(false, UpdaterXml);
+				return new Updater.General().CheckForUpdates(false, updaterXml);
 			}
 			catch
 			{
-				available = false;
-			}
-			if(available)
-			{
-				this.BeginInvoke(new MethodInvoker(OfferUpdate));
+				return false;
 			}
 		}
 

@@ -119,7 +119,7 @@ namespace VirtualPhotoOrganizer
 		private void LoadLanguageStrings()
 		{
 			this.Text = VpoResourceManager.GetString("PhotoEditor");
-			bPrev.Text = VpoResourceManager.GetString("Previous");
+			bPrev.Text = VpoResourceManager.GetString("Prev");
 			bNext.Text = VpoResourceManager.GetString("Next");
 			bZoomIn.Text = VpoResourceManager.GetString("ZoomIn");
 			bZoomOut.Text = VpoResourceManager.GetString("ZoomOut");

@@ -71,9 +71,10 @@ namespace VirtualPhotoOrganizer.Dialogs
 			lbLSize.Text = VpoResourceManager.GetString("Size");
 			lbLDim.Text = VpoResourceManager.GetString("ImgDimensions");
 			lbLRes.Text = VpoResourceManager.GetString("ImgResolution");
-			lbLTimeTaken.Text = VpoResourceManager.GetString("TimeTaken");
-			lbLTitle.Text = VpoResourceManager.GetString("Title");
-			lbLDescr.Text = VpoResourceManager.GetString("Description");
+			// Only these two captions get a colon added; the others have it in the string table.
+			lbLTimeTaken.Text = VpoResourceManager.GetString("TimeTaken") + ':';
+			lbLTitle.Text = VpoResourceManager.GetString("Title") + ':';
+			lbLDescr.Text = VpoResourceManager.GetString("Desc");
 			bOK.Text = VpoResourceManager.GetString("OK");
 			bCancel.Text = VpoResourceManager.GetString("Cancel");
 		}
