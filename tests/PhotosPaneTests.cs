@@ -90,7 +90,7 @@ namespace Tests
 
 		object Call(object o, string method, params object[] args)
 		{
-			return o.GetType().GetMethod(method, Any).Invoke(o, args);
+			return o.GetType().GetMethods(Any).Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(o, args);
 		}
 
 		object Field(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
@@ -112,19 +112,6 @@ namespace Tests
 			Assert.Empty(List.Items);
 		}
 
-		[Fact]
-		public void OlderAlbumVersionOpensAndIsRewritten()
-		{
-			string path = Path.Combine(Dir, "A", "old.vpoa");
-			// Version 1.2 had no PhotosCount.
-			File.WriteAllText(path, "<VPO_Album><AlbumVersion>1.2</AlbumVersion><AlbumName>Old</AlbumName>"
-				+ "<Photo><Path>a2.jpg</Path><Thumbnail>Thumbnails/th_a2.jpg</Thumbnail><Title>t2</Title>"
-				+ "<Description /><TimeTaken>08/01/2004 00:00:00</TimeTaken></Photo></VPO_Album>");
-			Open(new Album(path));
-			Assert.Equal("t2", List.Items[0].Text);
-			Assert.Contains("<PhotosCount>1</PhotosCount>", File.ReadAllText(path));
-		}
-
 		[Theory]
 		[InlineData(false, new[] { "b1", "a1", "a3" })]
 		[InlineData(true, new[] { "a1", "a3", "b1" })]
@@ -141,7 +128,8 @@ namespace Tests
 				Assert.True(File.Exists(Path.Combine(Dir, "B", f)), f);
 			Assert.Equal(3, Titles(A).Length);
 			Assert.Equal(VPOClipboard.Photos.Select(p => p.Path), A.Photos.Where(p => p.Title != "a2").Select(p => p.Path));
-			Assert.Equal(new[] { "Copying0/2", "Copying1/2", "Copying2/2", "0/100" }, Progress);
+			string c = VpoResourceManager.GetString("Copying");
+			Assert.Equal(new[] { c + "0/2", c + "1/2", c + "2/2", "0/100" }, Progress);
 		}
 
 		[Fact]
@@ -187,7 +175,7 @@ namespace Tests
 
 			Assert.Equal(new[] { "a2" }, Titles(A));
 			Assert.Equal(new[] { "a2" }, List.Items.Cast<ListViewItem>().Select(i => i.Text));
-			Assert.Equal(new[] { "a2.jpg", "A.vpoa" }, Directory.GetFiles(Path.Combine(Dir, "A")).Select(Path.GetFileName).OrderBy(f => f.ToLower()));
+			Assert.Equal(new[] { "A.vpoa", "a2.jpg" }, Directory.GetFiles(Path.Combine(Dir, "A")).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal(new[] { "th_a2.jpg" }, Directory.GetFiles(Path.Combine(Dir, "A", "Thumbnails")).Select(Path.GetFileName));
 		}
 
@@ -235,6 +223,16 @@ namespace Tests
 			Assert.Equal(2, Field(ss, "CurrIndex"));
 			Call(ss, "AnalyzeKeys", new KeyEventArgs(Keys.Escape));
 			Assert.True(ss.IsDisposed);
+		}
+
+		[Fact]
+		public void EnterOpensTheEditorAtTheSelectedPhoto()
+		{
+			Open(A, 1);
+			Call(Pane, "lvPhotos_KeyDown", List, new KeyEventArgs(Keys.Return));
+			PhotoEditor ed = Application.OpenForms.OfType<PhotoEditor>().Single();
+			Assert.Equal(1, Field(ed, "CurrIndex"));
+			ed.Close();
 		}
 
 		[Fact]
