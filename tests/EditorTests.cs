@@ -222,6 +222,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Red_eye_removal_holds_after_a_crop_and_two_resizes_until_Reset()
+		{
+			Open(0);
+			// Crop away the left 20 pixels: the red quarter is then x 0..19 of 60
+			Drag(new Point(20, 0), new Point(80, 60));
+			Click("bCrop");
+			Drag(new Point(0, 0), new Point(30, 60));
+			Click("bRemoveRedEye");
+			Func<int, int, Color> saved = (x, y) => { using (Bitmap b = Ed.VPOImage.GetImageForSaving()) return b.GetPixel(x * b.Width / 60, y * b.Height / 60); };
+			Assert.True(saved(5, 5).R < 100);
+			Assert.Equal(Color.Lime.ToArgb(), saved(40, 5).ToArgb());
+			foreach (int w in new[] { 30, 45 })
+			{
+				Ctl<NumericUpDown>("numWidth").Value = w;
+				Ctl<NumericUpDown>("numHeight").Value = w;
+				Click("bResize");
+				Assert.True(saved(5, 5).R < 100, "after resize to " + w);
+			}
+			Click("bReset");
+			Assert.Equal(Color.Red.ToArgb(), saved(5, 5).ToArgb());
+		}
+
+		[Fact]
 		public void Saving_the_photo_writes_it_and_makes_its_thumbnail_again()
 		{
 			Open(0);

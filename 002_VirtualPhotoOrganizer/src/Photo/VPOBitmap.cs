@@ -443,12 +443,11 @@ namespace VirtualPhotoOrganizer.Photo
 						// full-size pixels and does not compound losses.
 						if (Resized)
 						{
-								badOrigImage = LoadOrigImageFromDisk();
+								// Reloads with the stored red-eye areas applied again.
+								LoadOriginalImage();
 						}
-						else
-						{
-								badOrigImage = OrigImage.GetGdiPlusBitmap();
-						}
+
+						badOrigImage = OrigImage.GetGdiPlusBitmap();
 
 						// Get the resized original image
 						Bitmap origImage = Resizer.Resize(badOrigImage, width, height,
