@@ -137,6 +137,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 			// 
 			// tbDescr
 			// 
+			this.tbDescr.AcceptsReturn = true;
 			this.tbDescr.Location = new System.Drawing.Point(120, 232);
 			this.tbDescr.Multiline = true;
 			this.tbDescr.Name = "tbDescr";
