@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using VirtualPhotoOrganizer.Dialogs;
 using VirtualPhotoOrganizer.Util;
@@ -22,7 +23,10 @@ namespace VirtualPhotoOrganizer
 			Settings settings = XmlHandler.VpoSettings;
 
 			if(settings.ShowSplashScreen)
+			{
 				SplashScrn.ShowSplashScreen();
+				WaitForSplashScreen();
+			}
 
 			// The dialog clears FirstStart and saves the settings when OK is clicked.
 			if(settings.FirstStart)
@@ -41,6 +45,25 @@ namespace VirtualPhotoOrganizer
 				main.AlbumFileToOpen = Path.GetFullPath(args[0]);
 
 			Application.Run(main);
+		}
+
+		/// <summary>
+		/// Waits, at most three seconds, until the splash screen has been built and shown on its
+		/// own thread. Mono's libgdiplus lays out text with pango, which crashes when two threads
+		/// build forms at the same time.
+		/// </summary>
+		private static void WaitForSplashScreen()
+		{
+			DateTime end = DateTime.Now.AddSeconds(3);
+			while(DateTime.Now < end)
+			{
+				foreach(Form form in Application.OpenForms)
+				{
+					if(form is SplashScrn && form.Visible)
+						return;
+				}
+				Thread.Sleep(20);
+			}
 		}
 	}
 }
