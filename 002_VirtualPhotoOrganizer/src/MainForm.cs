@@ -804,7 +804,6 @@ namespace VirtualPhotoOrganizer
 
 		private void miExportHTML_Click(object sender, System.EventArgs e)
 		{
-			// wired by part htmlexport
 			HtmlExportDialog hed = new HtmlExportDialog(albumsPane.SelectedAlbum);
 			hed.ShowDialog(this);
 			hed.Dispose();
@@ -872,7 +871,6 @@ namespace VirtualPhotoOrganizer
 
 		private void miBurn_Click(object sender, System.EventArgs e)
 		{
-			// wired by part burning
 			// With no burn interface the dialog says so and closes itself in its constructor.
 			CdBurnDialog dialog = new CdBurnDialog(albumsPane);
 			if (!dialog.IsDisposed)
