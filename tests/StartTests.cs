@@ -80,7 +80,17 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Answers the AddAlbumDialog that AlbumsPane.AddAlbum shows with the album name; the timer
+		/// A click in the albums tree, as the tree raises it
+		/// </summary>
+		void ClickTree(System.Drawing.Point p)
+		{
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(Tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
+		}
+
+		/// <summary>
+		/// Answers the AddAlbumDialog that AlbumsPane.AddAlbum shows with the album name (null keeps
+		/// the dialog's defaults); the timer
 		/// closes every dialog still open after five seconds, so the test can never hang.
 		/// </summary>
 		static void AnswerAddAlbum(string name)
@@ -95,7 +105,8 @@ namespace Tests
 					if(f is AddAlbumDialog)
 					{
 						t.Stop();
-						Field<TextBox>(f, "tbAlbumName").Text = name;
+						if(name != null)
+							Field<TextBox>(f, "tbAlbumName").Text = name;
 						f.DialogResult = DialogResult.OK;
 						return;
 					}
@@ -220,6 +231,33 @@ namespace Tests
 			Assert.True(File.Exists(Path.Combine(Path.Combine(Dir, "Beach"), "Beach.vpoa")));
 			Assert.Equal(new string[] { "Summer" }, RootAlbumNames());
 			Assert.Equal("Beach", new Album(summer).Albums[0].AlbumName);
+
+			// A click on the node already selected changes no selection; the next album is its
+			// child, and the album actions then act on it.
+			System.Drawing.Rectangle r = Tree.SelectedNode.Bounds;
+			ClickTree(new System.Drawing.Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+			AnswerAddAlbum("Day1");
+			Pane.AddAlbum();
+			Assert.Equal("Day1", Tree.SelectedNode.Text);
+			Assert.Same(Tree.SelectedNode.Tag, Pane.SelectedAlbum);
+		}
+
+		[Fact]
+		public void Albums_AlbumsAddedWithTheDefaultsGetFoldersOfTheirOwn()
+		{
+			ShowMain(null);
+			for(int i = 0; i < 2; i++)
+			{
+				// A click on empty space: the new album goes to the top level.
+				ClickTree(new System.Drawing.Point(5, Tree.ClientSize.Height - 5));
+				AnswerAddAlbum(null);
+				Pane.AddAlbum();
+				Assert.Same(Tree.SelectedNode.Tag, Pane.SelectedAlbum);
+			}
+			Assert.Equal(2, RootAlbum.GetRootAlbum().Albums.Count);
+			string first = ((Album)Tree.Nodes[0].Tag).AlbumPath, second = ((Album)Tree.Nodes[1].Tag).AlbumPath;
+			Assert.NotEqual(Path.GetDirectoryName(first), Path.GetDirectoryName(second));
+			Assert.True(File.Exists(first) && File.Exists(second));
 		}
 
 		[Theory]
@@ -245,6 +283,14 @@ namespace Tests
 		public void Albums_RenameAlbumFileAndFolder()
 		{
 			string path = MakeAlbum("Trip");
+			Album trip = new Album(path);
+			string photo = Path.Combine(Path.GetDirectoryName(path), "p.png");
+			string thumb = Path.Combine(Path.Combine(Path.GetDirectoryName(path), "Thumbnails"), "th_p.png");
+			Directory.CreateDirectory(Path.GetDirectoryName(thumb));
+			File.WriteAllText(photo, "");
+			File.WriteAllText(thumb, "");
+			trip.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(photo, thumb, "p", "", DateTime.Now));
+			trip.SaveAlbum();
 			ShowMain(path);
 			using(RenameDialog rd = new RenameDialog(Pane.SelectedAlbum, Pane.RootAlbum))
 			{
@@ -257,6 +303,10 @@ namespace Tests
 			Assert.True(File.Exists(moved));
 			Assert.False(Directory.Exists(Path.Combine(Dir, "Trip")));
 			Assert.Equal(moved, RootAlbum.GetRootAlbum().Albums[0].AlbumPath);
+			// The photos pane's album: photo and thumbnail both in the renamed folder.
+			VirtualPhotoOrganizer.Photo.Photo p = Pane.SelectedAlbum.Photos[0];
+			Assert.True(File.Exists(p.Path));
+			Assert.True(File.Exists(p.Thumbnail));
 		}
 
 		[Fact]

@@ -1160,6 +1160,8 @@ namespace VirtualPhotoOrganizer.Controls
 				CurrMPos = this.tvAlbums.PointToClient(CurrMPos);
 				CurrMPos = this.tvAlbums.PointToScreen(CurrMPos);
 				this.tvAlbums.SelectedNode = this.tvAlbums.GetNodeAt(CurrMPos);
+				// No AfterSelect came when the selection stayed, so the flag would skip a later one.
+				DontUpdateSelAlbum = false;
 				try
 				{
 					Album a = (Album)this.tvAlbums.SelectedNode.Tag;

@@ -40,6 +40,8 @@ namespace VirtualPhotoOrganizer.Dialogs
 			// nothing.
 			tbPath.Text = defaultFolder;
 			tbAlbumName.Text = LsNewAlbum;
+			// The name just replaced the folder's numbered last segment; the free folder comes back.
+			tbPath.Text = defaultFolder;
 		}
 
 		protected override void Dispose( bool disposing )

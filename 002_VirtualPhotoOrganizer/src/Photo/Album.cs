@@ -616,7 +616,10 @@ namespace VirtualPhotoOrganizer.Photo
 		{
 			if (_Photos != null)
 				foreach (Photo p in Photos)
+				{
 					p.Path = AlbumDir + Path.GetFileName (p.Path);
+					p.Thumbnail = AlbumDir + "Thumbnails" + Path.DirectorySeparatorChar + Path.GetFileName (p.Thumbnail);
+				}
 		}
 
 		#region Getters and Setters
