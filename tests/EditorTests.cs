@@ -312,13 +312,24 @@ namespace Tests
 		[Fact]
 		public void Photo_info_shows_the_values_and_saves_title_and_description_in_the_album()
 		{
+			// A 300 dpi JPEG: libgdiplus writes no resolution, so the JFIF header gets it here.
+			string jpg = Path.Combine(Dir, "p1.jpg");
+			using (Bitmap b = Plain(100, 50, Color.Gray))
+				b.Save(jpg, ImageFormat.Jpeg);
+			byte[] data = File.ReadAllBytes(jpg);
+			data[13] = 1; // dots per inch
+			data[14] = data[16] = 300 >> 8;
+			data[15] = data[17] = 300 & 0xFF;
+			File.WriteAllBytes(jpg, data);
+			Alb.Photos[1].Path = jpg;
 			ImageInfoDialog dlg = new ImageInfoDialog(Alb, 1);
 			dlg.Show();
 			Func<string, string> text = n => dlg.Controls.Find(n, true).Single().Text;
-			Assert.Equal("p1.png", text("lbName"));
-			Assert.Equal(new FileInfo(Alb.Photos[1].Path).Length + " B", text("lbSize"));
+			Assert.Equal("p1.jpg", text("lbName"));
+			Assert.Equal(data.Length + " B", text("lbSize"));
 			Assert.StartsWith("100 x 50 ", text("lbDim"));
-			Assert.Contains("PNG", text("lbType"));
+			Assert.Contains("JPG", text("lbType"));
+			Assert.Equal("300 x 300 dpi", text("lbRes"));
 			dlg.Controls.Find("tbTitle", true).Single().Text = "Sunset";
 			dlg.Controls.Find("tbDescr", true).Single().Text = "at the sea";
 			((Button)dlg.Controls.Find("bOK", true).Single()).PerformClick();

@@ -244,16 +244,18 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData("^a[13]$", false, new[] { "a1", "a3" })]
-		[InlineData("B.b1", true, new[] { "b1" })]
-		[InlineData("", true, new string[0])]
-		public void SearchFindsPhotosInTickedAlbumsAndOpensTheirAlbum(string pattern, bool allTicked, string[] expected)
+		[InlineData("^a[13]$", false, false, new[] { "a1", "a3" })]
+		[InlineData("B.b1", true, false, new[] { "b1" })]
+		[InlineData("", true, false, new string[0])]
+		[InlineData("1$", false, true, new[] { "a1", "b1" })]
+		public void SearchFindsPhotosInTickedAlbumsAndOpensTheirAlbum(string pattern, bool allTicked, bool allAlbums, string[] expected)
 		{
 			using (SearchDialog sd = new SearchDialog(Main.AlbumsPane, Pane))
 			{
 				sd.Show();
 				TreeView tv = (TreeView)Field(sd, "tvAlbums");
 				tv.Nodes.Cast<TreeNode>().Single(n => n.Tag == B).Checked = allTicked;
+				((CheckBox)Field(sd, "cbAllAlbs")).Checked = allAlbums;
 				((TextBox)Field(sd, "tbSearchText")).Text = pattern;
 				Call(sd, "bSearch_Click", null, EventArgs.Empty);
 				System.Threading.Thread t = (System.Threading.Thread)Field(sd, "SearchThread");

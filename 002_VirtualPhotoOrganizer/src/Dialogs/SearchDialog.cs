@@ -587,7 +587,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		{
 			// Each node is judged on its own. A checked child is added even when its parent is
 			// unchecked, in tree pre-order.
-			if(node.Checked)
+			if(node.Checked || cbAllAlbs.Checked)
 				albs.Add(node.Tag as Album);
 			foreach(TreeNode n in node.Nodes)
 				AddAlbumsFromNode(albs, n);

@@ -222,8 +222,8 @@ namespace VirtualPhotoOrganizer.Photo {
 
 				_ImageWidth = b.Width;
 				_ImageHeight = b.Height;
-				_HorizontalResolution = b.HorizontalResolution;
-				_VerticalResolution = b.VerticalResolution;
+				_HorizontalResolution = img.HorizontalResolution;
+				_VerticalResolution = img.VerticalResolution;
 
 				b.Dispose();
 			}
