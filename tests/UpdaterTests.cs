@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net;
@@ -139,15 +140,21 @@ namespace Tests
 			return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
 		}
 
+		WizardUpdater Start(string config)
+		{
+			WizardUpdater w = Wizard(config);
+			forms.Add(w);
+			return w;
+		}
+
 		/// <summary>Starts as Main does with the given Updater.xml and runs the check that
 		/// the wizard's first activation runs.</summary>
-		WizardUpdater Start(string config)
+		static WizardUpdater Wizard(string config)
 		{
 			General g = new General();
 			typeof(General).GetField("Updatefile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(g, config);
 			g.InitializeUpdateItems(true);
 			WizardUpdater w = new WizardUpdater(Point.Empty, g);
-			forms.Add(w);
 			Call(w, "WizardUpdater_Activated", w, EventArgs.Empty);
 			return w;
 		}
@@ -279,25 +286,48 @@ namespace Tests
 		}
 
 		[Fact]
-		public void U5_CancelStopsTheDownloadAndRemovesTheTemporaryFiles()
+		public void U5_CancelStopsTheDownloadRemovesTheTemporaryFilesAndEndsTheUpdater()
 		{
 			File.WriteAllBytes(Path.Combine(dir, "big.bin"), new byte[20000]);
 			string desc = Describe(Node("a.dll", "major='2' minor='0'", FileUrl("big.bin"), "", "none") +
 				Node("b.dll", "major='2' minor='0'", FileUrl("big.bin"), "", "none"));
-			WizardUpdater w = Start(Config(desc, "a.dll", "b.dll"));
-			RemoteFileInfo a = (RemoteFileInfo)Items(w)[0].Tag, b = (RemoteFileInfo)Items(w)[1].Tag;
+			string config = Config(desc, "a.dll", "b.dll");
+
+			// A confirmed Cancel ends the updater's process, so the wizard runs in one of its own.
+			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "u5cancel.exe");
+			CompilerParameters cp = new CompilerParameters(new[] { typeof(UpdaterTests).Assembly.Location }, exe);
+			cp.GenerateExecutable = true;
+			Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(cp,
+				"class P { static void Main(string[] a) { Tests.UpdaterTests.CancelDuringDownload(a[0]); } }").Errors.HasErrors);
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + config + "\"");
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			using (Process p = Process.Start(psi))
+			{
+				string a = p.StandardOutput.ReadLine(), b = p.StandardOutput.ReadLine();
+				bool ended = p.WaitForExit(30000);
+				if (!ended) p.Kill();
+				Assert.True(ended);
+				Assert.Equal(0, p.ExitCode);
+				Assert.True(a != null && b != null);
+				Assert.False(File.Exists(a));
+				Assert.False(File.Exists(b));
+			}
+		}
+
+		/// <summary>U5's updater process: the wizard's window runs as Main runs it, a download
+		/// starts from it, and its first chunk cancels as the Cancel button does once the user
+		/// confirms. Prints the temporary files of both items, the second one unticked.</summary>
+		public static void CancelDuringDownload(string config)
+		{
+			WizardUpdater w = Wizard(config);
 			Items(w)[1].Checked = false;
-			Assert.True(File.Exists(a.DownloadPath) && File.Exists(b.DownloadPath));
-
-			// The Cancel button raises CancelOperationNow once the user confirms.
+			foreach (ListViewItem i in Items(w))
+				Console.WriteLine(((RemoteFileInfo)i.Tag).DownloadPath);
 			Downloader dl = new Downloader(w);
-			int chunks = 0;
-			dl.ProgressUpdate += delegate { if (++chunks == 1) ((Delegate)Field(w, "CancelOperationNow")).DynamicInvoke(); };
-
-			Assert.False(dl.DownloadFile(a));
-			Assert.Equal(1, chunks);
-			Assert.False(File.Exists(a.DownloadPath));
-			Assert.False(File.Exists(b.DownloadPath));
+			dl.ProgressUpdate += delegate { ((Delegate)Field(w, "CancelOperationNow")).DynamicInvoke(); };
+			w.Shown += delegate { dl.DownloadFile((RemoteFileInfo)Items(w)[0].Tag); };
+			Application.Run(w);
 		}
 
 		[Fact]

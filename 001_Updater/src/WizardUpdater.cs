@@ -124,9 +124,6 @@ namespace Updater
 		private void WizardUpdater_CancelOperationNow()
 		{
 			Cancel = true; // cancel flag set
-			// Application.Exit returns to its caller, so the cleanup loop below still runs after
-			// it.
-			Application.Exit(); // app closed
 			RemoteFileInfo rInfo; // object reference to access temp files to be deleted
 			// Temp files are cleaned for every listed item, whether checked or not.
 			foreach (ListViewItem lvi in lvItems.Items) 
@@ -134,6 +131,9 @@ namespace Updater
 				rInfo = (RemoteFileInfo)lvi.Tag;
 				rInfo.CleanUp(); // deletes temp files
 			}
+			// Application.Exit inside the check's or the download's DoEvents left Mono's
+			// Application.Run waiting with no form, so the process ends here, as Messages does.
+			Environment.Exit(0); // app closed
 		}
 
 		/// <summary>
@@ -512,7 +512,6 @@ namespace Updater
 		private void WizardUpdater_Closing(object sender, 
 			System.ComponentModel.CancelEventArgs e)
 		{
-			if (Cancel) return; // Application.Exit after a confirmed cancel closes the form again
 			if (Messages.AbortUpdate())
 			{
 				CancelOperationNow();
