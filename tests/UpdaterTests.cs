@@ -298,7 +298,8 @@ namespace Tests
 			CompilerParameters cp = new CompilerParameters(new[] { typeof(UpdaterTests).Assembly.Location }, exe);
 			cp.GenerateExecutable = true;
 			Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(cp,
-				"class P { static void Main(string[] a) { Tests.UpdaterTests.CancelDuringDownload(a[0]); } }").Errors.HasErrors);
+				"class P { static void Main(string[] a) { typeof(Tests.UpdaterTests).GetMethod(\"CancelDuringDownload\", " +
+				"System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, a); } }").Errors.HasErrors);
 			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + config + "\"");
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
@@ -318,7 +319,7 @@ namespace Tests
 		/// <summary>U5's updater process: the wizard's window runs as Main runs it, a download
 		/// starts from it, and its first chunk cancels as the Cancel button does once the user
 		/// confirms. Prints the temporary files of both items, the second one unticked.</summary>
-		public static void CancelDuringDownload(string config)
+		static void CancelDuringDownload(string config)
 		{
 			WizardUpdater w = Wizard(config);
 			Items(w)[1].Checked = false;
