@@ -90,8 +90,8 @@ namespace Tests
 
 		/// <summary>
 		/// Answers the AddAlbumDialog that AlbumsPane.AddAlbum shows with the album name (null keeps
-		/// the dialog's defaults); the timer
-		/// closes every dialog still open after five seconds, so the test can never hang.
+		/// the dialog's defaults); the timer closes every dialog still open after five seconds, so
+		/// the test can never hang.
 		/// </summary>
 		static void AnswerAddAlbum(string name)
 		{
@@ -303,7 +303,7 @@ namespace Tests
 			Assert.True(File.Exists(moved));
 			Assert.False(Directory.Exists(Path.Combine(Dir, "Trip")));
 			Assert.Equal(moved, RootAlbum.GetRootAlbum().Albums[0].AlbumPath);
-			// The photos pane's album: photo and thumbnail both in the renamed folder.
+			// The album the photos pane shows: photo and thumbnail both in the renamed folder.
 			VirtualPhotoOrganizer.Photo.Photo p = Pane.SelectedAlbum.Photos[0];
 			Assert.True(File.Exists(p.Path));
 			Assert.True(File.Exists(p.Thumbnail));
