@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -61,10 +62,15 @@ namespace Tests
 			album.Photos.Add(new Photo(Path.Combine(a, "p1.jpg"), Path.Combine(a, "Thumbnails", "th_p1.png"), "Beach", "Sun & <sea>", Taken));
 			album.Photos.Add(new Photo(Path.Combine(a, "p2.jpg"), Path.Combine(a, "Thumbnails", "th_p2.png"), "Hill", "", Taken));
 			album.Albums.Add(sub);
+			// Times are stored alike in every culture: saved with days first, read with months first.
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
 			album.SaveAlbum();
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
 			Assert.Contains("<SubAlbum>./../b/Sub.vpoa</SubAlbum>", File.ReadAllText(album.AlbumPath));
 			Album loaded = new Album(album.AlbumPath);
+			Thread.CurrentThread.CurrentCulture = culture;
 			Assert.Equal("Trip", loaded.AlbumName);
 			Assert.Equal(2, loaded.PhotosCount);
 			Assert.Equal(2, loaded.Photos.Count);
@@ -73,6 +79,9 @@ namespace Tests
 			Album s = Assert.Single(loaded.Albums);
 			Assert.Equal("Sub", s.AlbumName);
 			Assert.Equal(sub.AlbumPath, s.AlbumPath);
+			// Reloading an album without photos finds none.
+			s.ReloadPhotos();
+			Assert.Empty(s.Photos);
 		}
 
 		/// <summary>
@@ -108,11 +117,12 @@ namespace Tests
 
 		/// <summary>
 		/// Albums of older versions: tag-based (several top-level elements) and XML of version
-		/// 1.2 (no PhotosCount). Both load and are rewritten in the current format.
+		/// 1.2, with and without a PhotosCount. Each loads and is rewritten in the current format.
 		/// </summary>
 		[Theory]
 		[InlineData("<AlbumName>Old</AlbumName>\n<SubAlbum>{0}</SubAlbum>\n" + OldPhotos)]
 		[InlineData("<?xml version=\"1.0\"?>\n<VPO_Album><AlbumVersion>1.2</AlbumVersion><AlbumName>Old</AlbumName><SubAlbum>{0}</SubAlbum>\n" + OldPhotos + "</VPO_Album>")]
+		[InlineData("<?xml version=\"1.0\"?>\n<VPO_Album><AlbumVersion>1.2</AlbumVersion><AlbumName>Old</AlbumName><PhotosCount>2</PhotosCount><SubAlbum>{0}</SubAlbum>\n" + OldPhotos + "</VPO_Album>")]
 		public void OlderAlbumLoadsAndIsRewritten(string format)
 		{
 			string a = MakeDir("old");

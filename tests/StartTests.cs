@@ -20,6 +20,7 @@ namespace Tests
 		readonly string Dir;
 		readonly Settings Settings;
 		MainForm Main;
+		Timer Answer;
 
 		public StartTests()
 		{
@@ -38,6 +39,8 @@ namespace Tests
 				f.Close();
 			if(Main != null)
 				Main.Dispose();
+			if(Answer != null)
+				Answer.Dispose();
 			try { Directory.Delete(Dir, true); } catch { }
 		}
 
@@ -122,6 +125,22 @@ namespace Tests
 			t.Start();
 		}
 
+		/// <summary>
+		/// Answers each message box that comes up with answer, until the test ends
+		/// </summary>
+		void AnswerMessageBoxes(DialogResult answer)
+		{
+			Timer t = Answer = new Timer();
+			t.Interval = 50;
+			t.Tick += delegate
+			{
+				foreach(Form f in new System.Collections.ArrayList(Application.OpenForms))
+					if(f.GetType().Name == "MessageBoxForm")
+						f.DialogResult = answer;
+			};
+			t.Start();
+		}
+
 		string[] RootAlbumNames()
 		{
 			AlbumCollection albums = RootAlbum.GetRootAlbum().Albums;
@@ -161,9 +180,32 @@ namespace Tests
 			using(ChooseLanguageDialog dialog = new ChooseLanguageDialog(Settings))
 			{
 				dialog.Show();
+				// Keys typed into the box (into Mono's edit field where it has one) name no language.
+				ComboBox cb = Field<ComboBox>(dialog, "cbLang");
+				Control edit = Field<Control>(cb, "textbox_ctrl") ?? cb;
+				MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+				foreach(char c in "Klingon")
+					wndProc.Invoke(edit, new object[] { Message.Create(edit.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
 				Field<Button>(dialog, "bOK").PerformClick();
 			}
 			Assert.False(new Settings().FirstStart);
+		}
+
+		[Fact]
+		public void Start_SplashScreenClosedBeforeItsWindowIsUpClosesOnceUp()
+		{
+			DateTime end = DateTime.Now.AddSeconds(20);
+			SplashScrn.ShowSplashScreen();
+			while(SplashScrn.SplashScreen == null && DateTime.Now < end)
+				;
+			// Right after the splash thread has made the form: its window may not be there yet.
+			SplashScrn.CloseSplashScreen(null);
+			while(!SplashScrn.SplashScreen.IsHandleCreated && DateTime.Now < end)
+				System.Threading.Thread.Sleep(10);
+			SplashScrn.CloseSplashScreen(null);
+			while(SplashScrn.SplashScreen != null && DateTime.Now < end)
+				System.Threading.Thread.Sleep(10);
+			Assert.Null(SplashScrn.SplashScreen);
 		}
 
 		[Fact]
@@ -291,12 +333,18 @@ namespace Tests
 			File.WriteAllText(thumb, "");
 			trip.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(photo, thumb, "p", "", DateTime.Now));
 			trip.SaveAlbum();
+			File.WriteAllText(Path.Combine(Path.GetDirectoryName(path), "Taken.vpoa"), "");
 			ShowMain(path);
+			AnswerMessageBoxes(DialogResult.OK);
 			using(RenameDialog rd = new RenameDialog(Pane.SelectedAlbum, Pane.RootAlbum))
 			{
 				rd.Show();
-				Field<TextBox>(rd, "tbFileN").Text = "Journey";
+				// The folder is renamed, but the file name is taken: the error is shown and the
+				// user tries again with another name.
+				Field<TextBox>(rd, "tbFileN").Text = "Taken";
 				Field<TextBox>(rd, "tbFolN").Text = "JourneyDir";
+				Field<Button>(rd, "bOK").PerformClick();
+				Field<TextBox>(rd, "tbFileN").Text = "Journey";
 				Field<Button>(rd, "bOK").PerformClick();
 			}
 			string moved = Path.Combine(Path.Combine(Dir, "JourneyDir"), "Journey.vpoa");
@@ -379,6 +427,17 @@ namespace Tests
 			Assert.Equal(2, deleted);
 			Assert.False(Directory.Exists(Path.Combine(Dir, "A")));
 			Assert.False(Directory.Exists(Path.Combine(Dir, "B")));
+		}
+
+		[Fact]
+		public void Albums_DeletingTheOnlyAlbumLeavesNothingSelected()
+		{
+			ShowMain(MakeAlbum("A"));
+			AnswerMessageBoxes(DialogResult.Yes);
+			Pane.DeleteAlbum();
+			Assert.Empty(Tree.Nodes);
+			Assert.Null(Pane.SelectedAlbum);
+			Pane.DeleteAlbum();
 		}
 
 		[Fact]

@@ -377,6 +377,9 @@ namespace VirtualPhotoOrganizer.Controls
 				DeleteAlbum(SelAlbum);
 
 				this.tvAlbums.SelectedNode.Remove();
+				// With the last node gone no AfterSelect comes, so nothing is selected any more.
+				if(this.tvAlbums.SelectedNode == null)
+					SelAlbum = null;
 				
 				AdjustButtons();
 				
@@ -744,8 +747,12 @@ namespace VirtualPhotoOrganizer.Controls
 				Album album = (Album)this.tvAlbums.SelectedNode.Tag;
 				OpenAlbum(album);
 			}
-			catch
-			{}
+			catch(Exception ex)
+			{
+				// With no node selected there is nothing to open; any other failure is shown.
+				if(this.tvAlbums.SelectedNode != null)
+					MessageBox.Show(ex.Message);
+			}
 		}
 
 		public void UpdateToolTipState(bool active)

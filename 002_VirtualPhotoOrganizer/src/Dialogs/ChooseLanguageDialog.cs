@@ -88,6 +88,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 			// 
 			// cbLang
 			// 
+			this.cbLang.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbLang.Location = new System.Drawing.Point(40, 40);
 			this.cbLang.Name = "cbLang";
 			this.cbLang.Size = new System.Drawing.Size(232, 21);
@@ -137,6 +138,9 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void cbLang_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			// The dialog shows the chosen language; it is saved only by OK.
+			Settings.Language = Languages[cbLang.SelectedIndex].DllName;
+			VpoResourceManager.CreateLangReader();
 			LoadStrings();
 			Refresh();
 		}

@@ -184,6 +184,8 @@ namespace VirtualPhotoOrganizer.Dialogs
 					{
 						parDir = Directory.GetParent(Alb.AlbumPath);
 						ChangeDirName(parDir, tbFolN.Text);
+						// The album follows its folder at once, so a failed file rename below can be retried.
+						Alb.AlbumPath = Path.Combine(parDir.FullName, Path.GetFileName(Alb.AlbumPath));
 
 						// The album file always keeps the .vpoa extension; the check ignores case,
 						// so "Trip.VPOA" is left as it is.

@@ -544,6 +544,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 			// Cleared before the worker starts, so no results from the previous search are mixed
 			// in.
 			lvResults.Items.Clear();
+			CurrItemIndex = -1;
 
 			Search search = new Search(this, tbSearchText.Text, rElements, st);
 			search.ResultUpdate = new VirtualPhotoOrganizer.Util.Search.SearchResultUpdate(s_ResultUpdate);

@@ -62,10 +62,11 @@ namespace VirtualPhotoOrganizer.Dialogs
         /// </summary>
         public static void CloseSplashScreen(Form owner)
         {
-            if (This != null)
+            SplashScrn splash = This;
+            if (splash != null && splash.IsHandleCreated)
             {
                 parent = owner;
-                This.BeginInvoke(new MethodInvoker(This.CloseMethod));
+                splash.BeginInvoke(new MethodInvoker(splash.CloseMethod));
             }
         }
 

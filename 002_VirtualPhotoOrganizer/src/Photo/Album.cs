@@ -173,7 +173,7 @@ namespace VirtualPhotoOrganizer.Photo
 			{	
 				// Migrate this to newer fileformat
 				if(_Photos == null)
-					_Photos = new PhotoCollection();
+					LoadPhotos();
 				try
 				{
 					SaveAlbum();
@@ -275,7 +275,7 @@ namespace VirtualPhotoOrganizer.Photo
 
 			// ReadPhoto returns true while another Photo element follows, so the loop adds one
 			// photo for each element.
-			while (ReadPhoto (reader))
+			while (!reader.EOF && ReadPhoto (reader))
 				;
 		}
 
@@ -329,7 +329,7 @@ namespace VirtualPhotoOrganizer.Photo
 							{
 								// Times are parsed first with invariant settings, then with the
 								// current culture, then from the file creation time, then as now.
-								timeTaken = DateTime.Parse (sTime, NUMFINFO);
+								timeTaken = DateTime.Parse (sTime, DateTimeFormatInfo.InvariantInfo);
 							}
 							catch
 							{
@@ -341,7 +341,7 @@ namespace VirtualPhotoOrganizer.Photo
 								{
 									try
 									{
-										timeTaken = File.GetCreationTime (path);
+										timeTaken = File.GetCreationTime (AlbumDir + path);
 									}
 									catch
 									{
@@ -393,7 +393,7 @@ namespace VirtualPhotoOrganizer.Photo
 
 							try
 							{
-								timTaken = DateTime.Parse (sTime, NUMFINFO);
+								timTaken = DateTime.Parse (sTime, DateTimeFormatInfo.InvariantInfo);
 							}
 							catch
 							{
@@ -542,7 +542,7 @@ namespace VirtualPhotoOrganizer.Photo
 					writer.WriteEndElement ();
 
 					writer.WriteStartElement (TIMETAKEN);
-						writer.WriteString (photo.TimeTaken.ToString (NUMFINFO));
+						writer.WriteString (photo.TimeTaken.ToString (DateTimeFormatInfo.InvariantInfo));
 					writer.WriteEndElement ();
 
 				writer.WriteEndElement ();

@@ -81,10 +81,10 @@ namespace VirtualPhotoOrganizer.Util
 			{
 
 				Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.ClassesRoot;
-				regKey.CreateSubKey("VirtuaPhotoOrganizer");
+				regKey.CreateSubKey("VirtuaPhotoOrganizer").Close();
 				regKey = regKey.OpenSubKey("VirtuaPhotoOrganizer", true);
 				regKey.SetValue("", "Virtual Photo Organizer Album");
-				regKey.CreateSubKey("DefaultIcon");
+				regKey.CreateSubKey("DefaultIcon").Close();
 				regKey = regKey.OpenSubKey("DefaultIcon", true);
 				// ",0" selects the first icon resource inside the executable.
 				regKey.SetValue("", System.Windows.Forms.Application.ExecutablePath + ",0");
@@ -92,11 +92,11 @@ namespace VirtualPhotoOrganizer.Util
 
 				regKey = Microsoft.Win32.Registry.ClassesRoot;
 				regKey = regKey.OpenSubKey("VirtuaPhotoOrganizer", true);
-				regKey.CreateSubKey("shell");
+				regKey.CreateSubKey("shell").Close();
 				regKey = regKey.OpenSubKey("shell", true);
-				regKey.CreateSubKey("open");
+				regKey.CreateSubKey("open").Close();
 				regKey = regKey.OpenSubKey("open", true);
-				regKey.CreateSubKey("command");
+				regKey.CreateSubKey("command").Close();
 				regKey = regKey.OpenSubKey("command", true);
 				// Both paths are quoted so spaces do not split them. This produces "C:\Program
 				// Files\app.exe" "C:\My Albums\a.vpoa".
@@ -106,7 +106,7 @@ namespace VirtualPhotoOrganizer.Util
 
 
 				regKey = Microsoft.Win32.Registry.ClassesRoot;
-				regKey.CreateSubKey(".vpoa");
+				regKey.CreateSubKey(".vpoa").Close();
 				regKey = regKey.OpenSubKey(".vpoa", true);
 				// This value must equal the key name created above, or the extension points at
 				// nothing.
