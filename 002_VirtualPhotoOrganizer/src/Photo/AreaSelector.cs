@@ -385,8 +385,8 @@ namespace VirtualPhotoOrganizer.Photo
 
             if (SelArea.Width > 0)
             {
-                if (SelArea.Width > (_ImageBounds.Width - SelArea.X))
-                    SelArea.Width = _ImageBounds.Width - SelArea.X;
+                if (SelArea.Width > (_ImageBounds.Right - SelArea.X))
+                    SelArea.Width = _ImageBounds.Right - SelArea.X;
             }
             else if (SelArea.Width < (_ImageBounds.X - SelArea.X))
             {
@@ -395,8 +395,8 @@ namespace VirtualPhotoOrganizer.Photo
 
             if (SelArea.Height > 0)
             {
-                if (SelArea.Height > (_ImageBounds.Height - SelArea.Y))
-                    SelArea.Height = _ImageBounds.Height - SelArea.Y;
+                if (SelArea.Height > (_ImageBounds.Bottom - SelArea.Y))
+                    SelArea.Height = _ImageBounds.Bottom - SelArea.Y;
             }
             else if (SelArea.Height < (_ImageBounds.Y - SelArea.Y))
             {
