@@ -219,6 +219,8 @@ namespace VirtualPhotoOrganizer.Photo
 
 								g.FillRegion(BrSelectionFrame, restOfImage);
 
+								restOfImage.Dispose();
+
 								g.Dispose();
 						}
 
@@ -648,6 +650,12 @@ namespace VirtualPhotoOrganizer.Photo
 
         public void Dispose()
         {
+            if (hdcWorkingImage != null)
+            {
+                hdcWorkingImage.Dispose();
+            }
+            hdcOrigImage.Dispose();
+            BrSelectionFrame.Dispose();
             if (_Image != null)
             {
                 _Image.Dispose();
@@ -666,6 +674,8 @@ namespace VirtualPhotoOrganizer.Photo
             ApplyChanges(img);
 
             Bitmap ret = img.GetGdiPlusBitmap();
+
+            img.Dispose();
 
             return ret;
         }
