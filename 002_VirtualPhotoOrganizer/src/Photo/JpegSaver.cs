@@ -65,27 +65,31 @@ namespace VirtualPhotoOrganizer.Photo
 				}
 			}
 
-			// With no codec found the image is saved with default JPEG settings and the quality
-			// argument is ignored.
-			if(Codec == null)
+			try
 			{
-				image.Save(path, ImageFormat.Jpeg);
+				// With no codec found the image is saved with default JPEG settings and the quality
+				// argument is ignored.
+				if(Codec == null)
+				{
+					image.Save(path, ImageFormat.Jpeg);
+				}
+				else
+				{
+					using(EncoderParameters ep = new EncoderParameters())
+					{
+						// Quality is passed as a long; a value of 100 asks for the best quality and the
+						// largest file.
+						ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+						image.Save(path, Codec, ep);
+					}
+				}
 			}
-			else
+			finally
 			{
-				EncoderParameters ep = new EncoderParameters();
-				// Quality is passed as a long; a value of 100 asks for the best quality and the
-				// largest file.
-				ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-				image.Save(path, Codec, ep);
-				// The parameters are disposed only after a successful save; an exception from Save
-				// skips this and leaves the file writable.
-				ep.Dispose();
+				// If file was read only, add back read only property
+				if(wasReadOnly)
+					File.SetAttributes(path, File.GetAttributes(path) | FileAttributes.ReadOnly);
 			}
-
-			// If file was read only, add back read only property
-			if(wasReadOnly)
-				File.SetAttributes(path, File.GetAttributes(path) | FileAttributes.ReadOnly);
 		}
 	}
 }
