@@ -16,6 +16,7 @@ namespace VirtualPhotoOrganizer
 		private Brush BlackBrush = new SolidBrush(Color.Black);
 		private Photo.PhotoCollection Photos;
 		private int CurrIndex;
+		private bool PlayingOnLeave;
 		private Graphics grHwnd;
 		private Graphics grBuffer;
 		private Bitmap buffer;
@@ -361,12 +362,13 @@ namespace VirtualPhotoOrganizer
 		private void SlideShow_Leave(object sender, System.EventArgs e)
 		{
 			Cursor.Show();
+			PlayingOnLeave = this.timer.Enabled;
 			if (this.timer.Enabled) this.timer.Stop();
 		}
 
 		private void SlideShow_Enter(object sender, System.EventArgs e)
 		{
-			if (this.timer.Enabled) this.timer.Start();
+			if (PlayingOnLeave) this.timer.Start();
 		}
 
 		private void SlideShow_Closed(object sender, System.EventArgs e)
