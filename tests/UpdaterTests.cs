@@ -21,8 +21,9 @@ namespace Tests
 {
 	/// <summary>
 	/// The updater's jobs (U1-U6) on files in a temporary folder, served by file:// and by a
-	/// small HTTP server on 127.0.0.1. The wizard is built but not shown; its handlers are
-	/// called as the form calls them. Paths that end in a MessageBox are not reached.
+	/// small HTTP server on 127.0.0.1. The wizard is mostly built but not shown; its handlers
+	/// are called as the form calls them. A message box that a case asks for is answered
+	/// (Answer); paths that end the process run in a process of their own (U5).
 	/// </summary>
 	public class UpdaterTests : IDisposable
 	{
@@ -159,6 +160,19 @@ namespace Tests
 			return w;
 		}
 
+		/// <summary>Answers the next message box on this thread with the given button.</summary>
+		static void Answer(DialogResult answer)
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+			t.Interval = 100;
+			t.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (!(f is WizardUpdater)) { t.Dispose(); f.DialogResult = answer; return; }
+			};
+			t.Start();
+		}
+
 		static ListView.ListViewItemCollection Items(WizardUpdater w) { return ((ListView)Field(w, "lvItems")).Items; }
 
 		/// <summary>Next, as far as the first ticked item: the wizard's Cancel flag stops
@@ -166,7 +180,7 @@ namespace Tests
 		static void NextFirstTicked(WizardUpdater w, bool extract)
 		{
 			w.GetType().GetField("Cancel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(w, true);
-			Call(w, "PerformUpdate");
+			Call(w, "bNext_Click", w, EventArgs.Empty);
 			if (extract) Call(w, "ExtractFiles", 1);
 		}
 
@@ -221,7 +235,7 @@ namespace Tests
 			Assert.Equal(Path.Combine(dir, "a.dll"), ((RemoteFileInfo)items[0].Tag).LocalInfo.Path);
 			// a path with a leading \ is in the updater's folder
 			string exe = Path.GetFileName(Application.ExecutablePath);
-			Assert.Equal(Path.Combine(Application.StartupPath, exe), new UpdateItem(exe, "\\" + exe, desc).Path);
+			Assert.Equal(Path.Combine(Application.StartupPath, exe), new UpdateItem(exe, "\\" + exe, desc, true).Path);
 			foreach (ListViewItem i in items) ((RemoteFileInfo)i.Tag).CleanUp();
 		}
 
@@ -246,6 +260,7 @@ namespace Tests
 			Assert.True(b.Downloaded);
 			Assert.Equal(0, items[1].ImageIndex);
 			Assert.Equal(Data, File.ReadAllBytes(b.DownloadPath));
+			Assert.False(((Button)Field(w, "bNext")).Enabled); // a second click cannot start it again
 			a.CleanUp(); b.CleanUp();
 		}
 
@@ -292,6 +307,14 @@ namespace Tests
 			string desc = Describe(Node("a.dll", "major='2' minor='0'", FileUrl("big.bin"), "", "none") +
 				Node("b.dll", "major='2' minor='0'", FileUrl("big.bin"), "", "none"));
 			string config = Config(desc, "a.dll", "b.dll");
+
+			// The close box asks too; No keeps the wizard open.
+			WizardUpdater w = Start(config);
+			w.Show();
+			Answer(DialogResult.No);
+			w.Close();
+			Assert.True(w.Visible && !w.IsDisposed);
+			foreach (ListViewItem i in Items(w)) ((RemoteFileInfo)i.Tag).CleanUp();
 
 			// A confirmed Cancel ends the updater's process, so the wizard runs in one of its own.
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "u5cancel.exe");
@@ -341,6 +364,13 @@ namespace Tests
 			desc = Describe(Node("a.dll", "major='1' minor='2'", "x", "", "none") +
 				Node("b.dll", "major='1' minor='2' build='3' revision='4'", "x", "", "none"));
 			Assert.False(new General().CheckForUpdates(false, Config(desc, "a.dll", "b.dll")));
+
+			// A listed file that is missing: the error is shown and the check fails, but the
+			// caller (the organizer) is not ended.
+			string config = Config(desc, "a.dll");
+			File.Delete(Path.Combine(dir, "a.dll"));
+			Answer(DialogResult.OK);
+			Assert.Throws<FileNotFoundException>(() => new General().CheckForUpdates(false, config));
 		}
 
 		// ---- the rules ----
@@ -360,7 +390,7 @@ namespace Tests
 		[InlineData("major='0' minor='9' build='9' revision='9'", false)]
 		public void VersionComparison(string version, bool newer)
 		{
-			UpdateItem ui = new UpdateItem("a.dll", Local("a.dll"), Describe(Node("a.dll", version, "x", "", "none")));
+			UpdateItem ui = new UpdateItem("a.dll", Local("a.dll"), Describe(Node("a.dll", version, "x", "", "none")), true);
 			ui.UpdateInfo = new UpdateInfo(ui.UpdateURL);
 			RemoteFileInfo r = new RemoteFileInfo(ui, false);
 			Assert.Equal(newer, r.NewVersion);
@@ -384,7 +414,7 @@ namespace Tests
 		}
 
 		/// <summary>Each archive type is unpacked into the local file's folder; gzip and bzip2
-		/// hold the file itself, under the local file's name.</summary>
+		/// hold the file itself, under the local file's name. "" stands for no type attribute.</summary>
 		[Theory]
 		[InlineData("zip")]
 		[InlineData("gzip")]
@@ -394,19 +424,20 @@ namespace Tests
 		[InlineData("tar/bz2")]
 		[InlineData("none")]
 		[InlineData("rar")]
+		[InlineData("")]
 		public void ExtractsEachArchiveType(string type)
 		{
 			string archive = Path.Combine(dir, "pkg");
 			MakeArchive(type, archive, "a.dll", Data);
-			string desc = Describe(Node("a.dll", "major='2' minor='0'", FileUrl("pkg"), Md5(archive), type));
-			UpdateItem ui = new UpdateItem("a.dll", Local("a.dll"), desc);
+			string desc = Describe(Node("a.dll", "major='2' minor='0'", FileUrl("pkg"), Md5(archive), type).Replace(" type=''", ""));
+			UpdateItem ui = new UpdateItem("a.dll", Local("a.dll"), desc, true);
 			ui.UpdateInfo = new UpdateInfo(desc);
 			RemoteFileInfo r = new RemoteFileInfo(ui, false);
 			File.Copy(archive, r.DownloadPath, true);
 			r.Downloaded = true;
 			Assert.True(r.VerifyHash());
 
-			bool known = type != "rar";
+			bool known = type != "rar" && type.Length > 0;
 			Assert.Equal(known, r.ExtractFile());
 			Assert.Equal(type != "none" && known, File.ReadAllBytes(ui.Path).Length == Data.Length);
 			Assert.Equal(known, File.Exists(r.DownloadPath));
@@ -428,7 +459,7 @@ namespace Tests
 				}
 			}
 			string desc = Describe(Node("a.dll", "major='2' minor='0'", "x", "", "zip"));
-			UpdateItem ui = new UpdateItem("a.dll", Local("app/a.dll"), desc);
+			UpdateItem ui = new UpdateItem("a.dll", Local("app/a.dll"), desc, true);
 			ui.UpdateInfo = new UpdateInfo(desc);
 			RemoteFileInfo r = new RemoteFileInfo(ui, false);
 			File.Copy(archive, r.DownloadPath, true);

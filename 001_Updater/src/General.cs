@@ -64,7 +64,7 @@ namespace Updater
                     fileLocation.Length > 0 &&
                     updateURL.Length > 0)
                 {
-                    _UpdateItems.Add(new UpdateItem(fileName, fileLocation, updateURL));
+                    _UpdateItems.Add(new UpdateItem(fileName, fileLocation, updateURL, exitOnError));
                 }
             }
         }

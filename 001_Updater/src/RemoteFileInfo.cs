@@ -290,7 +290,7 @@ namespace Updater
 			if(!File.Exists(_DownloadPath))
 				return false;
 
-			switch(_ArchiveType.ToLower())
+			switch(_ArchiveType == null ? null : _ArchiveType.ToLower())
 			{
 				case "zip" : ExtractZip();break;
 				case "gzip" : ExtractGZip();break;

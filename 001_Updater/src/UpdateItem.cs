@@ -31,7 +31,7 @@ namespace Updater
 
 		UpdateInfo _UpdateInfo;
 		
-		public UpdateItem(string name, string path, string url)
+		public UpdateItem(string name, string path, string url, bool exitOnError)
 		{
 			_Name = name;
 
@@ -46,13 +46,13 @@ namespace Updater
 			
 			_UpdateURL = url;
 
-			GetVersionInfo();
+			GetVersionInfo(exitOnError);
 		}
 		
-		void GetVersionInfo()
+		void GetVersionInfo(bool exitOnError)
 		{
 			if(!File.Exists(_Path))
-				Messages.ShowErrorMessage("The file \"" + _Path + "\" could not be found");
+				Messages.ShowErrorMessage("The file \"" + _Path + "\" could not be found", exitOnError);
 			
 			FileVersionInfo vi = FileVersionInfo.GetVersionInfo(_Path);
 

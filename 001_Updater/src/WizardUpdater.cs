@@ -537,6 +537,8 @@ namespace Updater
 		/// </summary>
 		private void bNext_Click(object sender, System.EventArgs e)
 		{
+			// Next starts the update once: its DoEvents would let a second click run it again
+			bNext.Enabled = false;
 			// call to downloader and the extracter plugin
 			PerformUpdate();
 		}
