@@ -16,6 +16,7 @@ namespace Updater
         Assembly asm;
         const string NAMESPACE = "namespace UpdaterCode\n{\n";
         string CompileErrors;
+        int HeaderLines; // lines put between the using block and the script's code
 
         private static string _UpdaterVersionClass;
 
@@ -68,9 +69,11 @@ namespace Updater
         public CodeExecutor(string code, string[] asmRefs, RemoteFileInfo rInfo)
         {
             string complete = GetUsingBlock(ref code);
+            int usingLines = complete.Split('\n').Length;
             complete += NAMESPACE;
             complete += UpdaterVersionClass;
             complete += GetUpdateInfoV(rInfo);
+            HeaderLines = complete.Split('\n').Length - usingLines;
             complete += code;
             complete += "}";
 
@@ -111,7 +114,7 @@ namespace Updater
                 foreach (CompilerError err in cr.Errors)
                 {
                     errors.AppendFormat("Line {0},{1}\t: {2}\n",
-                           err.Line - 29, err.Column, err.ErrorText);
+                           err.Line - HeaderLines, err.Column, err.ErrorText);
                 }
 
                 throw new Exception(errors.ToString());

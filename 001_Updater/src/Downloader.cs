@@ -30,7 +30,7 @@ namespace Updater
 
             WebRequest wq ;
             Stream s ;
-            WebResponse wr ;
+            WebResponse wr = null;
             FileStream fs = File.Create(rInfo.DownloadPath);
 
             byte[] buffer = new byte[999];
@@ -67,6 +67,7 @@ namespace Updater
             }
             finally
             {
+                if (wr != null) wr.Close(); // also when reading failed
                 fs.Close();
             }
             return completed;

@@ -77,9 +77,10 @@ namespace Updater
         /// <returns>The xml nodes</returns>
         private XmlNodeList GetFileNodes(bool exitOnError)
         {
+            XmlTextReader tReader = null;
             try
             {
-                XmlTextReader tReader = new XmlTextReader(Updatefile);
+                tReader = new XmlTextReader(Updatefile);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(tReader);
                 XmlNode docElement = doc.DocumentElement;
@@ -88,6 +89,7 @@ namespace Updater
             }
             catch
             {
+                if (tReader != null) tReader.Close();
                 Messages.ShowErrorMessage("The updater configuration file \"Updater.xml\" could not be opened", exitOnError);
                 return null;
             }

@@ -26,9 +26,10 @@ namespace Updater
 			PreExecuted = false;
 			PostExecuted = false;
 
+			XmlTextReader xmlReader = null;
 			try
 			{
-				XmlTextReader xmlReader = new XmlTextReader(url);
+				xmlReader = new XmlTextReader(url);
 				xmlReader.XmlResolver = null;
 				XmlDocument initDoc = new XmlDocument();
 				initDoc.XmlResolver = null;
@@ -40,6 +41,8 @@ namespace Updater
 			}
 			catch
 			{
+				if(xmlReader != null)
+					xmlReader.Close();
 				_RootNode = null;
 			}
 		}
