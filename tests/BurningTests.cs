@@ -99,6 +99,27 @@ namespace Tests
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
+		/// <summary>
+		/// Runs Mkisofs' Exited handler as the process raises it and returns the caption of the
+		/// message box that it shows.
+		/// </summary>
+		static string ExitedCaption(Mkisofs m)
+		{
+			string caption = null;
+			Timer t = new Timer();
+			t.Interval = 50;
+			t.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.Modal) { caption = f.Text; t.Stop(); f.Close(); return; }
+			};
+			t.Start();
+			typeof(Mkisofs).GetMethod("mkisofs_Exited", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(m, new object[] { GetField(m, "mkisofs"), EventArgs.Empty });
+			t.Dispose();
+			return caption;
+		}
+
 		[Fact]
 		public void BurnsDiscRootAlbumIntoIsoThatOpensAgain()
 		{
@@ -119,7 +140,8 @@ namespace Tests
 
 			// StartBurningProcess asks for the file in a SaveFileDialog and then runs StartBurnProcess on
 			// a thread; the test sets what it leaves behind and runs StartBurnProcess itself. Its
-			// Exited handler shows a MessageBox, so events are switched off once the process exists.
+			// Exited handler shows a MessageBox, so events are switched off once the process exists and
+			// the test runs the handler itself.
 			string iso = Path.Combine(dir, "out.iso");
 			Mkisofs m = new Mkisofs();
 			SetField(m, "mkisofsPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mkisofs.exe"));
@@ -130,6 +152,7 @@ namespace Tests
 			progress.Hook = () => { Process p = (Process)GetField(m, "mkisofs"); if (p != null) p.EnableRaisingEvents = false; };
 			typeof(Mkisofs).GetMethod("StartBurnProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, null);
 			Assert.True(((Process)GetField(m, "mkisofs")).WaitForExit(30000));
+			Assert.Equal("", ExitedCaption(m)); // the success message has no caption
 
 			Assert.Contains("Volume id: My \"Disc\"", Run("isoinfo", "-d -i \"" + iso + "\""));
 			string[] entries = Run("isoinfo", "-R -f -i \"" + iso + "\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -156,6 +179,13 @@ namespace Tests
 			Assert.Equal(500, new FileInfo(c.Photos[0].Path).Length);
 			Assert.True(File.Exists(c.Photos[0].Thumbnail));
 			Assert.Equal(2, root.Albums[0].Photos.Count);
+
+			// An ISO that mkisofs cannot write (here into a folder that is not there) is reported as failed.
+			SetField(m, "outputFile", "\" -o \"" + Path.Combine(dir, "missing", "out.iso"));
+			SetField(m, "pathList", new CdRecordPathList());
+			typeof(Mkisofs).GetMethod("StartBurnProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, null);
+			Assert.True(((Process)GetField(m, "mkisofs")).WaitForExit(30000));
+			Assert.Equal(VpoResourceManager.GetString("BurnFailed"), ExitedCaption(m));
 		}
 
 		[Fact]

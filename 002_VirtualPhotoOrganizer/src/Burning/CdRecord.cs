@@ -82,6 +82,8 @@ namespace VirtualPhotoOrganizer.Burning
 		private void SetupDriveList()
 		{
 			InitProcess();
+			// Nothing reads stderr of the drive queries, so it is not redirected.
+			cdrecord.StartInfo.RedirectStandardError = false;
 			
 			cdrecord.StartInfo.Arguments = "-scanbus";
 			cdrecord.Start();
@@ -179,6 +181,8 @@ namespace VirtualPhotoOrganizer.Burning
 					break;
 				}
 			}
+			// The rest of the output is read so that cdrecord is not blocked writing it.
+			cdrecord.StandardOutput.ReadToEnd();
 			while(!cdrecord.HasExited)
 			{
 				System.Threading.Thread.Sleep(10);
@@ -254,8 +258,9 @@ namespace VirtualPhotoOrganizer.Burning
 				}
 				cdrecord.Start();
 				processStarted = true;
+				// Under the lock, so the Exited handler cannot clear cdrecord first.
+				progress.HookIntoStream(cdrecord.StandardError);
 			}
-			progress.HookIntoStream(cdrecord.StandardError);
 		}
 
 		private static string SanitizeArgument(string value)
@@ -300,10 +305,12 @@ namespace VirtualPhotoOrganizer.Burning
 		{
 			lock(this)
 			{
+				cdrecord.Dispose();
 				cdrecord = null;
 				working = false; 
 				processStarted = false;
 			}
+			pathList.DeletePathList();
 
 			string str = progress.Errors;
 			Regex extentsRegex = new Regex("extents written", RegexOptions.IgnoreCase);

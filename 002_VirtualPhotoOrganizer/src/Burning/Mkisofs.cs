@@ -94,10 +94,10 @@ namespace VirtualPhotoOrganizer.Burning
 				}
 				mkisofs.Start();
 				processStarted = true;
+				// Stderr is read on its own thread until mkisofs closes it; this drains the pipe and
+				// feeds progress. Under the lock, so the Exited handler cannot clear mkisofs first.
+				progress.HookIntoStream(mkisofs.StandardError);
 			}
-			// Stderr is read on its own thread until mkisofs closes it; this drains the pipe and
-			// feeds progress.
-			progress.HookIntoStream(mkisofs.StandardError);
 		}
 
 		public bool IsAvailable
@@ -166,14 +166,24 @@ namespace VirtualPhotoOrganizer.Burning
 		/// </summary>
 		private void mkisofs_Exited(object sender, EventArgs e)
 		{
+			bool failed;
 			lock (this)
 			{
+				// A process that was never started has no exit code.
+				failed = processStarted && mkisofs.ExitCode != 0;
+				mkisofs.Dispose();
 				mkisofs = null;
 				working = false;
 				processStarted = false;
 			}
+			pathList.DeletePathList();
 
-			if (!cancel.Value)
+			if (!cancel.Value && failed)
+			{
+				MessageBox.Show(progress.Errors, VpoResourceManager.GetString("BurnFailed"),
+					MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+			else if (!cancel.Value)
 			{
 				MessageBox.Show(VpoResourceManager.GetString("Success"));
 			}		
