@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using VirtualPhotoOrganizer.Burning;
+using VirtualPhotoOrganizer.Controls;
+using VirtualPhotoOrganizer.Dialogs;
 using VirtualPhotoOrganizer.Photo;
 using VirtualPhotoOrganizer.Util;
 using Xunit;
@@ -13,7 +15,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// V9: the burn dialog's sizes (BurnHelper) and an ISO image written through Mkisofs.
+	/// V9: the burn dialog's sizes (BurnHelper) and disc tree, and an ISO image written through Mkisofs.
 	/// </summary>
 	public class BurningTests : IDisposable
 	{
@@ -186,6 +188,22 @@ namespace Tests
 			typeof(Mkisofs).GetMethod("StartBurnProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, null);
 			Assert.True(((Process)GetField(m, "mkisofs")).WaitForExit(30000));
 			Assert.Equal(VpoResourceManager.GetString("BurnFailed"), ExitedCaption(m));
+		}
+
+		[Fact]
+		public void DiscTreeKeepsTheNameOnAnUnchangedEditAndIgnoresADoubleClickWithoutSelection()
+		{
+			// The two handlers use only the disc tree.
+			CdBurnDialog d = (CdBurnDialog)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(CdBurnDialog));
+			GC.SuppressFinalize(d);
+			SetField(d, "tvCDAlbums", new AlbumTreeView());
+			typeof(CdBurnDialog).GetMethod("tvCDAlbums_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(d, new object[] { null, EventArgs.Empty });
+			// Windows and Mono give no label when an edit is cancelled or leaves the name as it was.
+			TreeNode n = new TreeNode("A") { Tag = new Album("A", Path.Combine(albums, "A.vpoa")) };
+			typeof(CdBurnDialog).GetMethod("tvCDAlbums_AfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(d, new object[] { null, new NodeLabelEditEventArgs(n) });
+			Assert.Equal("A", ((Album)n.Tag).AlbumName);
 		}
 
 		[Fact]

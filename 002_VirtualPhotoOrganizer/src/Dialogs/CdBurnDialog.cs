@@ -89,10 +89,12 @@ namespace VirtualPhotoOrganizer.Dialogs
 			BHelper = new BurnHelper();
 			BurnInterfaces = BHelper.GetAvailableBurnInterfaces();
 			// Closing inside the constructor ends setup early. The drive list and size are never
-			// filled in that case.
+			// filled in that case, and the form is disposed without raising Closed, so the temp
+			// file is removed here.
 			if (BurnInterfaces.Length == 0)
 			{
 				MessageBox.Show("No burn interfaces available");
+				DoCleanup();
 				this.Close();
 				return;
 			}
@@ -215,6 +217,8 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void DoCleanup()
 		{
+			foreach (string file in TempFiles)
+				File.Delete(file);
 		}
 
 		/// <summary>
@@ -640,8 +644,9 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void tvCDAlbums_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
 		{
-			// An empty name is refused and the label reverts.
-			if (e.Label != "")
+			// An empty name is refused and the label reverts. A cancelled or unchanged edit has no
+			// label and keeps the name.
+			if (e.Label != null && e.Label != "")
 			{
 				Album a = e.Node.Tag as Album;
 				a.AlbumName = e.Label;
@@ -652,7 +657,8 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void tvCDAlbums_DoubleClick(object sender, EventArgs e)
 		{
-			AlbsPane.FireOpenAlbum(tvCDAlbums.SelectedNode.Tag as Album);
+			if (tvCDAlbums.SelectedNode != null)
+				AlbsPane.FireOpenAlbum(tvCDAlbums.SelectedNode.Tag as Album);
 		}
 
 		private void tvCDAlbums_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -679,13 +685,14 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void tvOrigAlbums_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if (e.KeyCode == Keys.Enter)
+			if (e.KeyCode == Keys.Enter && tvOrigAlbums.SelectedNode != null)
 				AlbsPane.FireOpenAlbum(tvOrigAlbums.SelectedNode.Tag as Album);
 		}
 
 		private void tvOrigAlbums_DoubleClick(object sender, EventArgs e)
 		{
-			AlbsPane.FireOpenAlbum(tvOrigAlbums.SelectedNode.Tag as Album);
+			if (tvOrigAlbums.SelectedNode != null)
+				AlbsPane.FireOpenAlbum(tvOrigAlbums.SelectedNode.Tag as Album);
 		}
 
 		private void CdBurnDialog_Closed(object sender, System.EventArgs e)
