@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using VirtualPhotoOrganizer.Burning;
+using VirtualPhotoOrganizer.Controls;
+using VirtualPhotoOrganizer.Dialogs;
 using VirtualPhotoOrganizer.Photo;
 using VirtualPhotoOrganizer.Util;
 using Xunit;
@@ -13,7 +15,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// V9: the burn dialog's sizes (BurnHelper) and an ISO image written through Mkisofs.
+	/// V9: the burn dialog's sizes (BurnHelper) and disc tree, and an ISO image written through Mkisofs.
 	/// </summary>
 	public class BurningTests : IDisposable
 	{
@@ -99,6 +101,27 @@ namespace Tests
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
+		/// <summary>
+		/// Runs Mkisofs' Exited handler as the process raises it and returns the caption of the
+		/// message box that it shows.
+		/// </summary>
+		static string ExitedCaption(Mkisofs m)
+		{
+			string caption = null;
+			Timer t = new Timer();
+			t.Interval = 50;
+			t.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f.Modal) { caption = f.Text; t.Stop(); f.Close(); return; }
+			};
+			t.Start();
+			typeof(Mkisofs).GetMethod("mkisofs_Exited", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(m, new object[] { GetField(m, "mkisofs"), EventArgs.Empty });
+			t.Dispose();
+			return caption;
+		}
+
 		[Fact]
 		public void BurnsDiscRootAlbumIntoIsoThatOpensAgain()
 		{
@@ -119,7 +142,8 @@ namespace Tests
 
 			// StartBurningProcess asks for the file in a SaveFileDialog and then runs StartBurnProcess on
 			// a thread; the test sets what it leaves behind and runs StartBurnProcess itself. Its
-			// Exited handler shows a MessageBox, so events are switched off once the process exists.
+			// Exited handler shows a MessageBox, so events are switched off once the process exists and
+			// the test runs the handler itself.
 			string iso = Path.Combine(dir, "out.iso");
 			Mkisofs m = new Mkisofs();
 			SetField(m, "mkisofsPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mkisofs.exe"));
@@ -130,6 +154,7 @@ namespace Tests
 			progress.Hook = () => { Process p = (Process)GetField(m, "mkisofs"); if (p != null) p.EnableRaisingEvents = false; };
 			typeof(Mkisofs).GetMethod("StartBurnProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, null);
 			Assert.True(((Process)GetField(m, "mkisofs")).WaitForExit(30000));
+			Assert.Equal("", ExitedCaption(m)); // the success message has no caption
 
 			Assert.Contains("Volume id: My \"Disc\"", Run("isoinfo", "-d -i \"" + iso + "\""));
 			string[] entries = Run("isoinfo", "-R -f -i \"" + iso + "\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -156,6 +181,29 @@ namespace Tests
 			Assert.Equal(500, new FileInfo(c.Photos[0].Path).Length);
 			Assert.True(File.Exists(c.Photos[0].Thumbnail));
 			Assert.Equal(2, root.Albums[0].Photos.Count);
+
+			// An ISO that mkisofs cannot write (here into a folder that is not there) is reported as failed.
+			SetField(m, "outputFile", "\" -o \"" + Path.Combine(dir, "missing", "out.iso"));
+			SetField(m, "pathList", new CdRecordPathList());
+			typeof(Mkisofs).GetMethod("StartBurnProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, null);
+			Assert.True(((Process)GetField(m, "mkisofs")).WaitForExit(30000));
+			Assert.Equal(VpoResourceManager.GetString("BurnFailed"), ExitedCaption(m));
+		}
+
+		[Fact]
+		public void DiscTreeKeepsTheNameOnAnUnchangedEditAndIgnoresADoubleClickWithoutSelection()
+		{
+			// The two handlers use only the disc tree.
+			CdBurnDialog d = (CdBurnDialog)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(CdBurnDialog));
+			GC.SuppressFinalize(d);
+			SetField(d, "tvCDAlbums", new AlbumTreeView());
+			typeof(CdBurnDialog).GetMethod("tvCDAlbums_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(d, new object[] { null, EventArgs.Empty });
+			// Windows and Mono give no label when an edit is cancelled or leaves the name as it was.
+			TreeNode n = new TreeNode("A") { Tag = new Album("A", Path.Combine(albums, "A.vpoa")) };
+			typeof(CdBurnDialog).GetMethod("tvCDAlbums_AfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(d, new object[] { null, new NodeLabelEditEventArgs(n) });
+			Assert.Equal("A", ((Album)n.Tag).AlbumName);
 		}
 
 		[Fact]
