@@ -278,6 +278,54 @@ namespace Tests
 			Assert.True(File.Exists(photos[1].Path));
 		}
 
+		/// <summary>
+		/// With delete-originals on, img1 clashes with the album's img1. Closing the exists dialog
+		/// without a choice skips img1 and keeps its original. Rename gives img1_1 its own thumbnail;
+		/// there img2 is held open by another program: its failed copy is reported and ends the work,
+		/// and the album keeps what was added.
+		/// </summary>
+		[Theory]
+		[InlineData(DialogResult.Cancel, false)]
+		[InlineData(DialogResult.Retry, true)]
+		public void PhotosNotAddedKeepTheirOriginals(DialogResult answer, bool lockImg2)
+		{
+			PhotoCollection photos = MakeSources(2);
+			string dir = MakeDir("target");
+			File.Copy(photos[0].Path, Path.Combine(dir, "img1.jpg"));
+			Album album = new Album("Target", Path.Combine(dir, "Target.vpoa"));
+			album.Photos.Add(new Photo(Path.Combine(dir, "img1.jpg"), Path.Combine(dir, "Thumbnails", "th_img1.png"), "img1", "", Taken));
+			album.SaveAlbum();
+			bool added = false, answered = false, reported = false;
+			ProgressDialog pd = new ProgressDialog();
+			using (lockImg2 ? File.Open(photos[1].Path, FileMode.Open, FileAccess.Read, FileShare.None) : null)
+			{
+				new AlbumCreator().AddPhotosToAlbum(album, photos, true, pd, delegate { added = true; });
+				for (DateTime end = DateTime.Now.AddSeconds(30); !(added && pd.IsDisposed) && DateTime.Now < end; Thread.Sleep(5))
+				{
+					Application.DoEvents();
+					lock (Application.OpenForms)
+						foreach (Form f in Application.OpenForms)
+							if (!answered && f is PhotoExistsDialog && f.Visible)
+							{
+								answered = true;
+								f.BeginInvoke(new MethodInvoker(delegate { f.DialogResult = answer; }));
+							}
+							else if (!reported && f.GetType().Name == "MessageBoxForm")
+							{
+								reported = true;
+								f.BeginInvoke(new MethodInvoker(f.Close));
+							}
+				}
+			}
+			Assert.True(added && pd.IsDisposed);
+			Assert.Equal(lockImg2, reported);
+			Assert.True(File.Exists(photos[0].Path));
+			Assert.Equal(lockImg2, File.Exists(photos[1].Path));
+			Album saved = new Album(album.AlbumPath);
+			Assert.Equal(2, saved.Photos.Count);
+			Assert.Equal(Path.Combine(dir, "Thumbnails", lockImg2 ? "th_img1_1.png" : "th_img2.png"), saved.Photos[1].Thumbnail);
+		}
+
 		[Fact]
 		public void PhotoExistsDialogOpensWithBeep()
 		{
