@@ -62,6 +62,9 @@ namespace Tests
 			return (T)f.Controls.Find(name, true)[0];
 		}
 
+		/// <summary>Set when Export has closed a message box of the worker thread.</summary>
+		bool Reported;
+
 		/// <summary>Sets the dialog up, runs the export and returns the done callback's value.</summary>
 		bool Export(Progress progress, Action<HtmlExportDialog> setUp)
 		{
@@ -72,7 +75,15 @@ namespace Tests
 				Find<TextBox>(dlg, "tbDest").Text = Dest;
 				setUp(dlg);
 				dlg.Export(progress, s => { result = s; done.Set(); });
-				Assert.True(done.WaitOne(30000), "export did not finish");
+				for (int i = 0; i < 600 && !done.WaitOne(50); i++)
+					lock (Application.OpenForms)
+						foreach (Form f in Application.OpenForms)
+							if (!Reported && f.GetType().Name == "MessageBoxForm")
+							{
+								Reported = true;
+								f.BeginInvoke(new MethodInvoker(f.Close));
+							}
+				Assert.True(done.WaitOne(0), "export did not finish");
 			}
 			Assert.True(progress.Finished);
 			return result;
@@ -137,6 +148,18 @@ namespace Tests
 			Assert.False(Export(new Progress { CancelAt = 1 }, d => { }));
 			Assert.Equal(2, Directory.GetFiles(Path.Combine(Dest, "Img")).Length);
 			Assert.False(Directory.Exists(Path.Combine(Dest, "Thumbs")));
+			Assert.False(File.Exists(Path.Combine(Dest, "index.htm")));
+		}
+
+		/// <summary>
+		/// A photo whose file is gone is reported; the export ends without success.
+		/// </summary>
+		[Fact]
+		public void MissingPhotoIsReportedAndEndsTheExport()
+		{
+			File.Delete(Album.Photos[1].Path);
+			Assert.False(Export(new Progress(), d => { }));
+			Assert.True(Reported);
 			Assert.False(File.Exists(Path.Combine(Dest, "index.htm")));
 		}
 	}

@@ -169,37 +169,47 @@ namespace VirtualPhotoOrganizer.Util
     /// </summary>
     private void Export()
     {
-      // Prüfen ob Stammpfad existiert
-      if(!Directory.Exists(DestPath))
-      { Directory.CreateDirectory(DestPath); }
+      try
+      {
+        // Prüfen ob Stammpfad existiert
+        if(!Directory.Exists(DestPath))
+        { Directory.CreateDirectory(DestPath); }
 
-      // Ausführung
-      if((!DoResize)&&(!DoDiffQSave)&&(!Cancel.Value))
-      {
-        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsCopy);
-        CopyPhotos(DestPath);
-      }
-      else if((DoResize)&&(!Cancel.Value))
-      {
-        // The resize and re-save paths share the same progress caption.
-        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
-        Resize(DestPath,MaxWidth,MaxHeight,Quality,IntMode);
-      }
-      else if((DoDiffQSave)&&(!Cancel.Value))
-      {
-        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
-        DiffQSave(DestPath,Quality);
-      }
+        // Ausführung
+        if((!DoResize)&&(!DoDiffQSave)&&(!Cancel.Value))
+        {
+          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsCopy);
+          CopyPhotos(DestPath);
+        }
+        else if((DoResize)&&(!Cancel.Value))
+        {
+          // The resize and re-save paths share the same progress caption.
+          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
+          Resize(DestPath,MaxWidth,MaxHeight,Quality,IntMode);
+        }
+        else if((DoDiffQSave)&&(!Cancel.Value))
+        {
+          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
+          DiffQSave(DestPath,Quality);
+        }
 
-      if(!Cancel.Value)
-      {
-        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsThumb);
-        CreateThumbs(DestPath);
+        if(!Cancel.Value)
+        {
+          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsThumb);
+          CreateThumbs(DestPath);
+        }
+        if(!Cancel.Value)
+        {
+          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsHTML);
+          WriteHTML(DestPath,MainAlbumName,BgColor,TextColor);
+        }
       }
-      if(!Cancel.Value)
+      catch(Exception ex)
       {
-        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsHTML);
-        WriteHTML(DestPath,MainAlbumName,BgColor,TextColor);
+        // A failure, such as a missing or damaged photo or an unwritable destination, is reported
+        // and ends the export as a cancel does, so the callback does not report success.
+        MessageBox.Show(ex.Message);
+        Cancel.Value = true;
       }
 
       // Fortschrittanzeige schließen
