@@ -248,6 +248,9 @@ namespace VirtualPhotoOrganizer.Photo
 				}
 			}
 
+			if (pExDlg != null)
+				pExDlg.Dispose ();
+
 			// save album
 			album.SaveAlbum ();
 
@@ -302,7 +305,10 @@ namespace VirtualPhotoOrganizer.Photo
 						File.Delete (_SrcAlbum.Photos[srcPos].Thumbnail);
 						_SrcAlbum.Photos.Remove (_Photos[i]);
 					}
-					catch {}
+					catch (Exception ex)
+					{
+						MessageBox.Show (ex.Message);
+					}
 				}
 			}
 
