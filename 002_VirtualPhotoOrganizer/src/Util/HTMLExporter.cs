@@ -171,38 +171,38 @@ namespace VirtualPhotoOrganizer.Util
     {
       try
       {
-        // Prüfen ob Stammpfad existiert
-        if(!Directory.Exists(DestPath))
-        { Directory.CreateDirectory(DestPath); }
+      // Prüfen ob Stammpfad existiert
+      if(!Directory.Exists(DestPath))
+      { Directory.CreateDirectory(DestPath); }
 
-        // Ausführung
-        if((!DoResize)&&(!DoDiffQSave)&&(!Cancel.Value))
-        {
-          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsCopy);
-          CopyPhotos(DestPath);
-        }
-        else if((DoResize)&&(!Cancel.Value))
-        {
-          // The resize and re-save paths share the same progress caption.
-          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
-          Resize(DestPath,MaxWidth,MaxHeight,Quality,IntMode);
-        }
-        else if((DoDiffQSave)&&(!Cancel.Value))
-        {
-          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
-          DiffQSave(DestPath,Quality);
-        }
+      // Ausführung
+      if((!DoResize)&&(!DoDiffQSave)&&(!Cancel.Value))
+      {
+        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsCopy);
+        CopyPhotos(DestPath);
+      }
+      else if((DoResize)&&(!Cancel.Value))
+      {
+        // The resize and re-save paths share the same progress caption.
+        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
+        Resize(DestPath,MaxWidth,MaxHeight,Quality,IntMode);
+      }
+      else if((DoDiffQSave)&&(!Cancel.Value))
+      {
+        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsResize);
+        DiffQSave(DestPath,Quality);
+      }
 
-        if(!Cancel.Value)
-        {
-          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsThumb);
-          CreateThumbs(DestPath);
-        }
-        if(!Cancel.Value)
-        {
-          ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsHTML);
-          WriteHTML(DestPath,MainAlbumName,BgColor,TextColor);
-        }
+      if(!Cancel.Value)
+      {
+        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsThumb);
+        CreateThumbs(DestPath);
+      }
+      if(!Cancel.Value)
+      {
+        ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsHTML);
+        WriteHTML(DestPath,MainAlbumName,BgColor,TextColor);
+      }
       }
       catch(Exception ex)
       {
