@@ -192,7 +192,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Start_SplashScreenClosedBeforeItsWindowIsUpClosesOnceUp()
+		public void Start_SplashScreenClosedBeforeItsWindowIsUpOrUnderAMessageBoxCloses()
 		{
 			DateTime end = DateTime.Now.AddSeconds(20);
 			SplashScrn.ShowSplashScreen();
@@ -202,10 +202,21 @@ namespace Tests
 			SplashScrn.CloseSplashScreen(null);
 			while(!SplashScrn.SplashScreen.IsHandleCreated && DateTime.Now < end)
 				System.Threading.Thread.Sleep(10);
+			SplashScrn splash = SplashScrn.SplashScreen;
+			// Asked again while a message box of another thread is up (the update check's error,
+			// say), which leaves every other window disabled until it is answered.
+			Form box = null;
+			new System.Threading.Thread(delegate() { MessageBox.Show("Update?"); }).Start();
+			while(box == null && DateTime.Now < end)
+				lock(Application.OpenForms)
+					foreach(Form f in Application.OpenForms)
+						if(f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated)
+							box = f;
 			SplashScrn.CloseSplashScreen(null);
-			while(SplashScrn.SplashScreen != null && DateTime.Now < end)
+			while(!splash.IsDisposed && DateTime.Now < end)
 				System.Threading.Thread.Sleep(10);
-			Assert.Null(SplashScrn.SplashScreen);
+			box.BeginInvoke(new MethodInvoker(box.Close));
+			Assert.True(splash.IsDisposed);
 		}
 
 		[Fact]

@@ -90,6 +90,9 @@ namespace VirtualPhotoOrganizer.Dialogs
                     parent = null;
                 }
                 Close();
+                // Under Mono a message box on another thread disables this window, and Close
+                // leaves a disabled window open; Dispose ends it and the splash thread's loop.
+                Dispose();
                 // Cleared so that SplashScreen returns null and a second close request is ignored.
                 This = null;
                 return;
