@@ -20,10 +20,10 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The updater's jobs (U1-U6) on files in a temporary folder, served by file:// and by a
+	/// The updater's wizard and update check on files in a temporary folder, served by file:// and by a
 	/// small HTTP server on 127.0.0.1. The wizard is mostly built but not shown; its handlers
 	/// are called as the form calls them. A message box that a case asks for is answered
-	/// (Answer); paths that end the process run in a process of their own (U5).
+	/// (Answer); paths that end the process run in a process of their own.
 	/// </summary>
 	public class UpdaterTests : IDisposable
 	{
@@ -215,10 +215,10 @@ namespace Tests
 			}
 		}
 
-		// ---- the jobs ----
+		// ---- tests ----
 
 		[Fact]
-		public void U1_StartListsEachFileWithANewerVersion()
+		public void StartListsEachFileWithANewerVersion()
 		{
 			string desc = Describe(
 				Node("a.dll", "major='1' minor='3'", "x", "", "none") +
@@ -240,7 +240,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void U2_NextDownloadsTickedItemsOverHttpAndChecksTheHash()
+		public void NextDownloadsTickedItemsOverHttpAndChecksTheHash()
 		{
 			string url = Serve();
 			File.WriteAllBytes(Path.Combine(dir, "pkg.bin"), Data);
@@ -265,7 +265,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void U3_NextExtractsTheDownloadIntoTheFilesFolder()
+		public void NextExtractsTheDownloadIntoTheFilesFolder()
 		{
 			MakeArchive("zip", Path.Combine(dir, "pkg.zip"), "sub/readme.txt", Data);
 			string desc = Describe(Node("a.dll", "major='2' minor='0'", FileUrl("pkg.zip"), Md5(Path.Combine(dir, "pkg.zip")), "zip"));
@@ -280,7 +280,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void U4_PreCodeChangesTheDownloadAndPostCodeRuns()
+		public void PreCodeChangesTheDownloadAndPostCodeRuns()
 		{
 			File.WriteAllBytes(Path.Combine(dir, "right.bin"), Data);
 			string log = Path.Combine(dir, "log.txt");
@@ -301,7 +301,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void U5_CancelStopsTheDownloadRemovesTheTemporaryFilesAndEndsTheUpdater()
+		public void CancelStopsTheDownloadRemovesTheTemporaryFilesAndEndsTheUpdater()
 		{
 			File.WriteAllBytes(Path.Combine(dir, "big.bin"), new byte[20000]);
 			string desc = Describe(Node("a.dll", "major='2' minor='0'", FileUrl("big.bin"), "", "none") +
@@ -317,7 +317,7 @@ namespace Tests
 			foreach (ListViewItem i in Items(w)) ((RemoteFileInfo)i.Tag).CleanUp();
 
 			// A confirmed Cancel ends the updater's process, so the wizard runs in one of its own.
-			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "u5cancel.exe");
+			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cancelwizard.exe");
 			CompilerParameters cp = new CompilerParameters(new[] { typeof(UpdaterTests).Assembly.Location }, exe);
 			cp.GenerateExecutable = true;
 			Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(cp,
@@ -339,7 +339,7 @@ namespace Tests
 			}
 		}
 
-		/// <summary>U5's updater process: the wizard's window runs as Main runs it, a download
+		/// <summary>The cancel test's updater process: the wizard's window runs as Main runs it, a download
 		/// starts from it, and its first chunk cancels as the Cancel button does once the user
 		/// confirms. Prints the temporary files of both items, the second one unticked.</summary>
 		static void CancelDuringDownload(string config)
@@ -355,7 +355,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void U6_CheckForUpdatesTellsWhetherAnUpdateIsWaiting()
+		public void CheckForUpdatesTellsWhetherAnUpdateIsWaiting()
 		{
 			string desc = Describe(Node("a.dll", "major='1' minor='2'", "x", "", "none") +
 				Node("b.dll", "major='1' minor='2' build='4'", "x", "", "none"));
