@@ -72,7 +72,7 @@ namespace Updater
             int usingLines = complete.Split('\n').Length;
             complete += NAMESPACE;
             complete += UpdaterVersionClass;
-            complete += GetUpdateInfoV(rInfo);
+            complete += GetUpdateItemClass(rInfo);
             HeaderLines = complete.Split('\n').Length - usingLines;
             complete += code;
             complete += "}";
@@ -131,16 +131,12 @@ namespace Updater
                 return null;
             }
 
-            object res = null;
-
             object instance = asm.CreateInstance("UpdaterCode.MainClass");
             Type oType = instance.GetType();
 
             MethodInfo mi = oType.GetMethod("Main");
 
-            res = mi.Invoke(instance, null);
-
-            return res;
+            return mi.Invoke(instance, null);
         }
 
         /// <summary>
@@ -156,14 +152,12 @@ namespace Updater
                 return null;
             }
 
-            object res = null;
-
             object instance = asm.CreateInstance("UpdaterCode.MainClass");
             Type oType = instance.GetType();
 
             MethodInfo mi = oType.GetMethod("Main");
 
-            res = mi.Invoke(instance, null);
+            object res = mi.Invoke(instance, null);
 
             // get modvals
             Type uItem = asm.GetType("UpdaterCode.UpdateItem");
@@ -244,7 +238,7 @@ namespace Updater
             return code.ToString();
         }
 
-        private string GetUpdateInfoV(RemoteFileInfo rInfo)
+        private string GetUpdateItemClass(RemoteFileInfo rInfo)
         {
             if (rInfo == null) return "";
 
