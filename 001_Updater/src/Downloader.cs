@@ -41,7 +41,7 @@ namespace Updater
                 s = wr.GetResponseStream();
                 int byteSize;
                 int fileSize = Convert.ToInt32(wr.ContentLength);
-                string fileSizeString = GetFileSizeString((float)fileSize);
+                string fileSizeString = GetFileSizeString(fileSize);
                 int byteCount = 0;
 
                 do
@@ -49,10 +49,10 @@ namespace Updater
                     Application.DoEvents();
                     if (Cancel) break;
 
-                    byteSize = s.Read(buffer, 0, 999);
+                    byteSize = s.Read(buffer, 0, buffer.Length);
                     fs.Write(buffer, 0, byteSize);
                     byteCount += byteSize;
-                    ProgressUpdate(byteCount, fileSize, GetFileSizeString((float)byteCount), fileSizeString);
+                    ProgressUpdate(byteCount, fileSize, GetFileSizeString(byteCount), fileSizeString);
                 }
                 while (byteSize > 0);
 
@@ -75,7 +75,7 @@ namespace Updater
 
         private void wizUpd_CancelOperationNow()
         {
-            this.Cancel = true; ;
+            this.Cancel = true;
         }
 
         private string GetFileSizeString(float size)
@@ -85,12 +85,12 @@ namespace Updater
 
             if (size >= 1048576)
             {
-                returnValue = (float)Math.Round((double)(size / 1048576), 2);
+                returnValue = (float)Math.Round(size / 1048576, 2);
                 returnString = returnValue.ToString() + " MB";
             }
             else if (size >= 1024)
             {
-                returnValue = (float)Math.Round((double)(size / 1024), 2);
+                returnValue = (float)Math.Round(size / 1024, 2);
                 returnString = returnValue.ToString() + " KB";
             }
             else

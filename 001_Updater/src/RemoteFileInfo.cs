@@ -336,7 +336,7 @@ namespace Updater
 			// Read and write out the file
 			FileStream fs = File.Create(_LocalInfo.ExtractionDir + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(_LocalInfo.Path));
 			int size = 2048;
-            byte[] data = new byte[2048];
+            byte[] data = new byte[size];
             while (true)
             {
 				size = gzIn.Read(data, 0, size);
@@ -381,7 +381,7 @@ namespace Updater
 					FileStream streamWriter = File.Create(directoryName + System.IO.Path.DirectorySeparatorChar + fileName);
 
 					int size = 2048;
-					byte[] data = new byte[2048];
+					byte[] data = new byte[size];
 					while(true)
 					{
 						size = zis.Read(data, 0, data.Length);
