@@ -244,7 +244,7 @@ namespace Updater
 			        rInfo = (RemoteFileInfo) lvi.Tag;
 
                     // update status with extracting msg
-                    lbAction.Text = EXTRACTING + rInfo.Name;; 
+                    lbAction.Text = EXTRACTING + rInfo.Name; 
 
                     // extract the file if it was downloaded and its hash matched
                     if (!rInfo.Downloaded || !rInfo.ExtractFile())    
