@@ -125,7 +125,6 @@ namespace VirtualPhotoOrganizer.Burning
 				}
 				else
 				{
-					string Id;
 					string szReview = drives[x];
 					// The display name becomes the text after the first quote up to the next
 					// space, plus the text between the following two "' '" separators when both
