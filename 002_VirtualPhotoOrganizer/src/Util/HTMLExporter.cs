@@ -534,8 +534,7 @@ namespace VirtualPhotoOrganizer.Util
     {
       //** HTML Indexdatei ************
       bool save;
-      bool b = File.Exists(destPath+Path.DirectorySeparatorChar+mAlbName);
-      if(b == true)
+      if(File.Exists(destPath+Path.DirectorySeparatorChar+mAlbName))
       {
         // overwrite Dialog
         if(MessageBox.Show(LsOverwrite, mAlbName,
