@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// V9: the burn dialog's sizes (BurnHelper) and disc tree, and an ISO image written through Mkisofs.
+	/// The burn dialog's sizes (BurnHelper) and disc tree, and an ISO image written through Mkisofs.
 	/// </summary>
 	public class BurningTests : IDisposable
 	{

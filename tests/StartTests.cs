@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The start (Main's pieces, the main window) and the albums pane's jobs, each test in a fresh
+	/// The start (Main's pieces, the main window) and the albums pane's actions, each test in a fresh
 	/// per-user data folder (XDG_CONFIG_HOME) and album folder.
 	/// </summary>
 	public class StartTests : IDisposable
