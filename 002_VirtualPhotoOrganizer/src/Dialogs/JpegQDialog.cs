@@ -157,7 +157,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		{
 			// TrackBar.Scroll fires only on user moves, and ValueChanged only on an actual change,
 			// so the two handlers do not loop.
-			this.numQ.Value=(decimal)this.tbQ.Value;		
+			this.numQ.Value=this.tbQ.Value;		
 		}
 
 		private void numQ_ValueChanged(object sender, System.EventArgs e)
