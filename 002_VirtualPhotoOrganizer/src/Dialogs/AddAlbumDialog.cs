@@ -107,8 +107,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		/// </summary>
 		private string GetFileNameFromPath(string path)
 		{
-			int pos = 0;
-			pos = path.Length-1;
+			int pos = path.Length-1;
 			
 			for (;pos>0;pos--)
 			{
