@@ -622,8 +622,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 			{
 				Search.SearchResult sr = (Search.SearchResult)
 					lvResults.SelectedItems[0].Tag;
-				Image image = Image.FromFile(sr.Photo.Thumbnail);
-				pbPreview.Image = image;
+				pbPreview.Image = Image.FromFile(sr.Photo.Thumbnail);
 			}
 		}
 
