@@ -220,7 +220,7 @@ namespace VirtualPhotoOrganizer.Photo
 				public static float[][] GetGammaMatrix(int percent)
 				{
 						// A gain, not a power curve: 100 gives about 6.67 and -100 about 0.29.
-						float multiple = 1.0f / (float)GetGamma(percent);
+						float multiple = 1.0f / GetGamma(percent);
 
 						//  n 0 0 0 0
 						//  0 n 0 0 0
