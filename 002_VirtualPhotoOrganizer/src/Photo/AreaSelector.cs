@@ -206,13 +206,13 @@ namespace VirtualPhotoOrganizer.Photo
         private void DrawReversibleRectangle()
         {
             // convert client coordinates to screen
-            Rectangle s1 = Parent.PbImage.RectangleToScreen(SelArea);
-            Rectangle s2 = Parent.RectangleToScreen(_PhotoBounds);
+            Rectangle screenSel = Parent.PbImage.RectangleToScreen(SelArea);
+            Rectangle screenBounds = Parent.RectangleToScreen(_PhotoBounds);
             // left, top, right and bottom-limits
-            int l = s1.Left;
-            int t = s1.Top;
-            int r = s1.Right;
-            int b = s1.Bottom;
+            int l = screenSel.Left;
+            int t = screenSel.Top;
+            int r = screenSel.Right;
+            int b = screenSel.Bottom;
             // four flags that are used to draw particular sides of the
             // rectangle only if they should be drawn
             bool pd_top = true, pd_right = true, pd_bottom = true, pd_left = true;
@@ -220,37 +220,37 @@ namespace VirtualPhotoOrganizer.Photo
             int temp;
             // Swaps edges for a rectangle with negative size so that left stays below right and
             // top below bottom, which the clipping checks expect.
-            if (s1.Width < 0)
+            if (screenSel.Width < 0)
             {
                 temp = l;
                 l = r;
                 r = temp;
             }
-            if (s1.Height < 0)
+            if (screenSel.Height < 0)
             {
                 temp = t;
                 t = b;
                 b = temp;
             }
 
-            if (l < s2.Left)
+            if (l < screenBounds.Left)
             {
-                l = s2.Left;
+                l = screenBounds.Left;
                 pd_left = false;
             }
-            if (r > s2.Right)
+            if (r > screenBounds.Right)
             {
-                r = s2.Right;
+                r = screenBounds.Right;
                 pd_right = false;
             }
-            if (t < s2.Top)
+            if (t < screenBounds.Top)
             {
-                t = s2.Top;
+                t = screenBounds.Top;
                 pd_top = false;
             }
-            if (b > s2.Bottom)
+            if (b > screenBounds.Bottom)
             {
-                b = s2.Bottom;
+                b = screenBounds.Bottom;
                 pd_bottom = false;
             }
 
