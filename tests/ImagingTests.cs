@@ -137,11 +137,11 @@ namespace Tests
 		[InlineData("saturation", 80)]
 		[InlineData("gamma", 30)]
 		[InlineData("gamma", -40)]
-		public void AdjustmentsChangePixelsAsTheirMatrixSays(string job, int percent)
+		public void AdjustmentsChangePixelsAsTheirMatrixSays(string adjustment, int percent)
 		{
 			VPOBitmap vb = Open(MakePhoto("p.png", 16, 12, ImageFormat.Png, Pattern));
 			float[][] m;
-			switch (job)
+			switch (adjustment)
 			{
 				case "grayscale": vb.ConvertToGrayscale(); m = PhotoPropChanger.GetGrayscaleMatrix(); break;
 				case "sepia": vb.ConvertToSepia(); m = PhotoPropChanger.GetSepiaMatrix(); break;
@@ -160,9 +160,9 @@ namespace Tests
 						Color expected = ByMatrix(m, Pattern(x, y));
 						AssertSame(expected, view.GetPixel(x, y), 1);
 						AssertSame(expected, saved.GetPixel(x, y), 1);
-						if (job == "grayscale")
+						if (adjustment == "grayscale")
 							Assert.True(view.GetPixel(x, y).R == view.GetPixel(x, y).G && view.GetPixel(x, y).G == view.GetPixel(x, y).B);
-						if (job == "invert")
+						if (adjustment == "invert")
 							AssertSame(Color.FromArgb(255 - Pattern(x, y).R, 255 - Pattern(x, y).G, 255 - Pattern(x, y).B), view.GetPixel(x, y), 1);
 					}
 			}
