@@ -255,9 +255,9 @@ namespace VirtualPhotoOrganizer.Controls
 		/// <param name="a">The Album</param>
 		public void OpenAlbumFromFile(Album a)
 		{
-			// found stays true only when no node in the tree has the same AlbumPath. The search
+			// isNew stays true only when no node in the tree has the same AlbumPath. The search
 			// ends as soon as it turns false.
-			bool found = true;
+			bool isNew = true;
 			TreeNode tn;
 			Album tmp;
 			foreach(TreeNode node in this.tvAlbums.Nodes)
@@ -265,7 +265,7 @@ namespace VirtualPhotoOrganizer.Controls
 				tmp = (Album)node.Tag;
 				if(tmp.AlbumPath == a.AlbumPath)
 				{
-					found = false;
+					isNew = false;
 					tn = node;
 				}
 				else
@@ -273,11 +273,11 @@ namespace VirtualPhotoOrganizer.Controls
 					tn = ParseForAlbum(node.Nodes,a);
 					if(tn != null)
 					{
-						found = false;
+						isNew = false;
 					}
 				}
 
-				if(!found)
+				if(!isNew)
 				{
 					tvAlbums.SelectedNode = tn;
 					tn.EnsureVisible();
@@ -287,7 +287,7 @@ namespace VirtualPhotoOrganizer.Controls
 				}
 			}
 
-			if(found)
+			if(isNew)
 			{
 				// An album not yet in the tree is added at the top level, and the root album is
 				// saved before the node is built.
