@@ -1171,8 +1171,7 @@ namespace VirtualPhotoOrganizer.Controls
 				DontUpdateSelAlbum = false;
 				try
 				{
-					Album a = (Album)this.tvAlbums.SelectedNode.Tag;
-					SelAlbum = a;
+					SelAlbum = (Album)this.tvAlbums.SelectedNode.Tag;
 				}
 				catch
 				{
