@@ -51,10 +51,9 @@ namespace VirtualPhotoOrganizer
 			bRight.ImageIndex = 4;
 			Photos = photos;
 			CurrIndex = index;
-			Settings s = XmlHandler.VpoSettings;
 			// The setting is in seconds and the timer takes milliseconds, so 3 becomes 3000.
 			// Timer.Interval rejects values below 1, so the setting must be at least 1.
-			timer.Interval = s.SlideShowInterval * 1000;
+			timer.Interval = XmlHandler.VpoSettings.SlideShowInterval * 1000;
 		}
 
 		protected override void Dispose( bool disposing )
